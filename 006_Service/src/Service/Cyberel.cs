@@ -19,7 +19,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace OCControl.Services
 {
-    internal static class Cyberel
+    internal static partial class Cyberel
     {
         public static Process GetParentProcess()
         {

@@ -5,7 +5,7 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;
-using OCControl.Contracts.Thermal;
+using static OCControl.Contracts.Thermal;
 
 namespace OCControl.Services.Thermal
 {
@@ -66,7 +66,7 @@ namespace OCControl.Services.Thermal
         {
             if (profile != null &&
                 !profile.IsReadOnly &&
-                profile.ThermalMode == ThermalModes.Unknown &&
+                profile.ThermalMode == ThermalModes.Custom &&
                 profile.Fans != null && profile.Fans.Any(x => Enum.IsDefined(typeof(FanSettings.ControlMode), x.Mode) && x.FixedOffset >= 0 && x.FixedOffset <= 100)
                )
             {
@@ -154,7 +154,7 @@ namespace OCControl.Services.Thermal
                 {
                     Id = Cyberel.PredefinedProfileIDs[counter],
                     Name = ThermalMode.ToString(),
-                    ThermalMode = ThermalMode,
+                    ThermalMode = (ThermalModes)ThermalMode,
                     IsDisabledOverclock = Cyberel.IsOverclockingSupported(Cyberel.Platform.Name) ? Cyberel.Thermal.IsOcDisabled(ThermalMode) : false,
                     Fans = new FanSettings[Fans.Count]
                 };
@@ -164,7 +164,7 @@ namespace OCControl.Services.Thermal
                     _profile.Fans[i] = new FanSettings
                     {
                         Id = Fans[i].Id,
-                        Mode = FanSettings.ControlMode.Automatic.ToString()
+                        Mode = FanSettings.ControlMode.auto.ToString()
                         //No fixed offset needed for now
                     };
                 }
