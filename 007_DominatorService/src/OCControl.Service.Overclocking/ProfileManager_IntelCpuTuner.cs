@@ -1,8 +1,7 @@
-using Abacus.Common;
 using Intel.Overclocking.SDK;
 using Intel.Overclocking.SDK.Tuning;
-using OCControl.Contracts.Overclocking;
-using OCControl.Contracts.Overclocking.OcSettings.Cpu;
+using static OCControl.Contracts.Overclocking;
+using static OCControl.Contracts.Overclocking.OcSettings.Cpu;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
 
-using OCControl.Contracts.Overclocking;
+using static OCControl.Contracts.Overclocking;
 using AMDRyzenMaster;
 using Intel.Overclocking.SDK;
 
@@ -247,7 +247,6 @@ namespace OCControl.Services.Overclocking
                             {
                                 if (customProfile.Gpus[i] != null && file.DisplayAdapters != null && file.DisplayAdapters.Length == _gpuTuners.Count && file.DisplayAdapters[i].DeviceId.Equals(_gpuTuners[i].Info.DeviceId, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    decimal dx(decimal value, decimal def, Range range) => Math.Min(Math.Max(range.Begin, value), range.End);
                                     customProfile.Gpus[i].GpuClockOffset = dx(customProfile.Gpus[i].GpuClockOffset, GpuOcSettings[i].GpuClockOffsetDefault, GpuOcSettings[i].GpuClockOffsetRange);
                                     customProfile.Gpus[i].MemClockOffset = dx(customProfile.Gpus[i].MemClockOffset, GpuOcSettings[i].MemClockOffsetDefault, GpuOcSettings[i].MemClockOffsetRange);
                                     customProfile.Gpus[i].PowerLimit = dx(customProfile.Gpus[i].PowerLimit, GpuOcSettings[i].PowerLimitDefault, GpuOcSettings[i].PowerLimitRange);

@@ -1,15 +1,13 @@
 using System;
 using System.Linq;
-using OCControl.Contracts.Overclocking;
-using OCControl.Contracts.Overclocking.Data;
-using OCControl.Contracts.Overclocking.CpuData;
+using static OCControl.Contracts.Overclocking;
 using System.IO;
 using System.Threading;
 using System.Runtime.Serialization.Json;
 using AMDRyzenMaster;
 using AMDRyzenMaster.Device;
 using static AMDRyzenMaster.Device.Cpu;
-using Cyberel;
+using static OCControl.Services.Cyberel;
 #pragma warning disable CA1416
 namespace OCControl.Services.Overclocking
 {
@@ -139,7 +137,7 @@ namespace OCControl.Services.Overclocking
             private ushort _boostOffset;
             private ushort _tempBoostOffset;
             private readonly TimeStampData<PowerMonitorTable> _pmTable;
-            private (int loopCount, int errorCount) TestParams = (100, 10);
+            private (int Interval, int Offset) TestParams = (100, 10);
             public AmdRyzenTuner(Library lib, bool IsMobileVersion = false)
             {
                 _lib = lib;
@@ -247,11 +245,11 @@ namespace OCControl.Services.Overclocking
             {
                 rebootRequired = false;
                 bool cpuRebootRequired = false;
+                Profile defaultProfile = _profiles.Find(p => p.IsDefault);
+                Profile memoryProfile = profile?.Memory?.IsEnabled ?? true ? profile : defaultProfile;
                 if (Info.IsOverclockable)
                 {
-                    Profile defaultProfile = _profiles.Find(p => p.IsDefault);
                     Profile cpuProfile = profile?.Cpu?.IsEnabled ?? true ? profile : defaultProfile;
-                    Profile memoryProfile = profile?.Memory?.IsEnabled ?? true ? profile : defaultProfile;
                     Guid? baseProfileId = cpuProfile?.IsReadOnly ?? true ? ((ProfileId)cpuProfile)?.Id : Guid.Empty;
 
                     if (cpuProfile?.Cpu == null || memoryProfile?.Memory == null)
@@ -263,7 +261,7 @@ namespace OCControl.Services.Overclocking
                         JsonProfiles[Math.Min(JsonProfiles.Length - 1, jsonProfileIndex)].Setting;
 
                     if (!ActivateCpuOverclock(cpuProfile, setting,
-                        () => CpuOcSettings.AutoOverclockingLevels[cpuProfile.Cpu.AutoOverclockingLevel].Offset,
+                        () => (ushort)CpuOcSettings.AutoOverclockingLevels[(int)cpuProfile.Cpu.AutoOverclockingLevel].Offset,
                         out cpuRebootRequired))
                     {
                         return false;
@@ -273,7 +271,7 @@ namespace OCControl.Services.Overclocking
                 bool memoryRebootRequired = false;
                 if (Info.Memory.IsOverclockable)
                 {
-                    int index = profile.Memory.IsEnabled ? profile.Memory.Index : 0;
+                    int index = memoryProfile.Memory.IsEnabled ? memoryProfile.Memory.Index : 0;
                     if (!MemoryOcControl.ApplyProfile(index, out memoryRebootRequired))
                     {
                         Logger.WriteEntry($"Cyberel.MemoryOCControl.ApplyProfile(index: {index}, rebootRequired: _) -> false");
@@ -431,7 +429,7 @@ namespace OCControl.Services.Overclocking
                         return _lib.GetDeviceManager().GetBios().SetCPUFreqOffset(_tempBoostOffset) == ReturnCode.OK;
                     case OverclockingMode.PerCoreFixedVoltage:
                         if (_isMobileVersion) return false;
-                        return _cores[0].GetVIDByVoltage(cpu.Voltage, out uint vid) == ReturnCode.OK &&
+                        return _cores[0].GetVIDByVoltage((double)cpu.Voltage, out uint vid) == ReturnCode.OK &&
                                _cores[0].EnableOverclocking() == ReturnCode.OK &&
                                _cores[0].SetOCVoltage(vid, 0) == ReturnCode.OK &&
                                ApplyPerCoreFreq(cpu.Frequency) && SetPboScalar(0, out reboot);

@@ -11,6 +11,7 @@ namespace OCControl.Services.Overclocking {
                 public static readonly uint[] PerPCoreVoltageOverride = IronCity.Common.ControlIdHelper.ProcessorCoreVoltageOverride.ToArray();
                 public static readonly uint[] PerPCoreVoltageOffset = IronCity.Common.ControlIdHelper.ProcessorCoreVoltageOffset.ToArray();
                 public static readonly uint[] PerPCoreVoltageMode = IronCity.Common.ControlIdHelper.ProcessorCoreVoltageMode.ToArray();
+                public static readonly uint[] All = AllPCoreMaxTurboRatio.Concat(PerPCoreRatioLimit).ToArray();
                 public static readonly uint CacheRatio = 76;
                 public static readonly uint CpuVoltageOverride = 2;
                 public static readonly uint CpuVoltageOffset = 34;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OCControl.Contracts.Overclocking.Profile;
+using static OCControl.Contracts.Overclocking.Profile;
 using Intel.Overclocking.SDK;
 using Intel.Overclocking.SDK.Tuning;
 

@@ -1,6 +1,6 @@
 using System;
 using LevelZeroAPI;
-using OCControl.Contracts.Overclocking;
+using static OCControl.Contracts.Overclocking;
 
 namespace OCControl.Services.Overclocking {
     internal static partial class ProfileManager {

@@ -1,5 +1,5 @@
-using Cyberel;
-using OCControl.Contracts.Overclocking;
+using static OCControl.Services.Cyberel;
+using static OCControl.Contracts.Overclocking;
 using System;
 using System.IO;
 using System.Linq;
@@ -40,10 +40,10 @@ namespace OCControl.Services.Overclocking
                 {
                     for (int i = 0; i < lib.GetPhysicalGpuCount(); ++i)
                     {
-                        if (lib.GPU_GetGPUInfo(i, out var nvGpuInfo) == NvAPI.NvAPIStatus.NVAPI_OK
+                        if (lib.GPU_GetGPUInfo(i, out var nvGpuInfo) == NvAPI.NvAPIStatus.OK
                          && !nvGpuInfo.externalGpu
-                         && lib.GPU_GetGPUType(i, out var gpuType) == NvAPI.NvAPIStatus.NVAPI_OK
-                         && gpuType == NvAPI.NvGpuType.NV_SYSTEM_TYPE_DGPU)
+                         && lib.GPU_GetGPUType(i, out var gpuType) == NvAPI.NvAPIStatus.OK
+                         && gpuType == NvAPI.NvGpuType.DGpu)
                         {
                             _gpuTuners.Add(new NvidiaGpuTuner(lib, i, _gpuTuners.Count));
                         }

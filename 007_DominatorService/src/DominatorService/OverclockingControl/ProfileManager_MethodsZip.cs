@@ -1,5 +1,5 @@
-using Cyberel;
-using OCControl.Contracts.Overclocking;
+using static OCControl.Services.Cyberel;
+using static OCControl.Contracts.Overclocking;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 using System;
-using OCControl.Contracts.Overclocking;
+using static OCControl.Contracts.Overclocking;
 
 namespace OCControl.Services.Overclocking {
     internal static partial class ProfileManager {

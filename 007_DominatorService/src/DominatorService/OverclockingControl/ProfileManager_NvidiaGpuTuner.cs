@@ -1,6 +1,6 @@
 using System;
 using NvAPI;
-using OCControl.Contracts.Overclocking;
+using static OCControl.Contracts.Overclocking;
 
 namespace OCControl.Services.Overclocking {
     internal static partial class ProfileManager {
@@ -79,8 +79,8 @@ namespace OCControl.Services.Overclocking {
                     var powerPolicy = new NvGpuClientPowerPoliciesStatus {
                         policies = new NvGpuClientPowerPoliciesPolicyStatus[1],
                     };
-                    powerPolicy.policies[0].policyId = NvGpuClientPowerPoliciesPolicyId.GPUProfile;
-                    powerPolicy.policies[0].policyClass = NvGpuClientPowerPoliciesPolicyClass.Power;
+                    powerPolicy.policies[0].policyId = NvGpuClientPowerPoliciesPolicyId.TotalGpuPower;
+                    powerPolicy.policies[0].policyClass = NvGpuClientPowerPoliciesPolicyClass.Base;
                     powerPolicy.policies[0].powerLimit.mp = (UInt32)(gpu.PowerLimit * 1000);
                     var status = _lib.GPU_ClientPowerPoliciesSetStatus(_physicalGpuIndex, powerPolicy);
                     Logger.WriteEntry($"NvAPI.GPU_ClientPowerPoliciesSetStatus({{ PowerLimit = {gpu.PowerLimit} }}) -> {status}");
@@ -95,7 +95,7 @@ namespace OCControl.Services.Overclocking {
                         policies = new NvGpuClientThermalPoliciesPolicyStatus[1],
                     };
                     thermalPolicy.policies[0].policyId = _thermalPolicy.Id;
-                    thermalPolicy.policies[0].policyClass = NvGpuClientThermalPoliciesPolicyClass.GPU;
+                    thermalPolicy.policies[0].policyClass = NvGpuClientThermalPoliciesPolicyClass.Base;
                     thermalPolicy.policies[0].thermalLimit = gpu.ThermalLimit << 8;
                     thermalPolicy.policies[0].preferAcoustics = _thermalPolicy.PreferAcoustics;
                     var status = _lib.GPU_ClientThermalPoliciesSetStatus(_physicalGpuIndex, thermalPolicy);

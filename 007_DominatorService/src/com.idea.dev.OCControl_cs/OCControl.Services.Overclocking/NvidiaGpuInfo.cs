@@ -52,7 +52,7 @@ namespace OCControl.Services.Overclocking
             
             if (lib.GPU_GetPstates20(physicalGpuIndex, out var pstates) == NvAPIStatus.OK)
             {
-                var pState = pstates.pstates.FirstOrDefault(p => p.pstateId == NvGpuPerfPStateId.Performance);
+                var pState = pstates.pstates.FirstOrDefault(p => p.pstateId == NvGpuPerfPStateId.P0);
                 var core = pState.clocks.FirstOrDefault(c => c.domainId == NvGpuPublicClockId.Graphics && c.typeId == NvGpuPerfPState20ClockTypeId.Range);
                 _gpuOffset.min = core.freqDelta_kHz.valueRange.min / 1000;
                 _gpuOffset.max = core.freqDelta_kHz.valueRange.max / 1000;
@@ -64,7 +64,7 @@ namespace OCControl.Services.Overclocking
             
             if (lib.GPU_ClientPowerPoliciesGetInfo(physicalGpuIndex, out var powerInfo) == NvAPIStatus.OK)
             {
-                var power = powerInfo.policies.FirstOrDefault(p => p.policyId == NvGpuClientPowerPoliciesPolicyId.TotalGpuPower && p.channelId == NvGpuClientPowerTopologyChannelId.Physical);
+                var power = powerInfo.policies.FirstOrDefault(p => p.policyId == NvGpuClientPowerPoliciesPolicyId.TotalGpuPower && p.channelId == NvGpuClientPowerTopologyChannelId.TotalGpuPower);
                 _powerLimit.def = (int)power.powerLimitDefault.mp / 1000;
                 _powerLimit.min = (int)power.powerLimitMin.mp / 1000;
                 _powerLimit.max = (int)power.powerLimitMax.mp / 1000;
@@ -73,7 +73,7 @@ namespace OCControl.Services.Overclocking
             
             if (lib.GPU_ClientThermalPoliciesGetInfo(physicalGpuIndex, out var thermalInfo) == NvAPIStatus.OK && lib.GPU_ClientThermalPoliciesGetStatus(physicalGpuIndex, out var thermalStatus) == NvAPIStatus.OK)
             {
-                var gpu = thermalInfo.policies.FirstOrDefault(p => p.policyId == thermalStatus.policies[0].policyId && p.channelId == NvGpuClientThermalReadingId.Gpu);
+                var gpu = thermalInfo.policies.FirstOrDefault(p => p.policyId == thermalStatus.policies[0].policyId && p.channelId == NvGpuClientThermalReadingId.GpuAvg);
                 _thermalLimit.def = (int)gpu.thermalLimitDefault >> 8;
                 _thermalLimit.min = (int)gpu.thermalLimitMin >> 8;
                 _thermalLimit.max = (int)gpu.thermalLimitMax >> 8;
@@ -82,7 +82,7 @@ namespace OCControl.Services.Overclocking
             
             if (lib.GPU_ClientFanCoolersGetInfo(physicalGpuIndex, out var fanInfo) == NvAPIStatus.OK && fanInfo.supported)
             {
-                var fan = fanInfo.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Primary);
+                var fan = fanInfo.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Gpu0);
                 if (fan.tachometerSupported)
                 {
                     _fanSpeed.rpm.min = (int)fan.rpmMin;
@@ -92,7 +92,7 @@ namespace OCControl.Services.Overclocking
             
             if (lib.GPU_ClientFanCoolersGetStatus(physicalGpuIndex, out var fanStatus) == NvAPIStatus.OK)
             {
-                var fan = fanStatus.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Primary);
+                var fan = fanStatus.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Gpu0);
                 _fanSpeed.percent.min = (int)fan.levelMin;
                 _fanSpeed.percent.max = (int)fan.levelMax;
             }
@@ -114,7 +114,7 @@ namespace OCControl.Services.Overclocking
         {
             get
             {
-                if (_lib.GPU_GetAllClockFrequencies(_physicalGpuIndex, NvGpuClockFrequenciesClockType.CurrentFreq, out var clocks) != NvAPIStatus.OK) return 0.0m;
+                if (_lib.GPU_GetAllClockFrequencies(_physicalGpuIndex, NvGpuClockFrequenciesClockType.CurrentFrequency, out var clocks) != NvAPIStatus.OK) return 0.0m;
                 var domain = clocks.domain.FirstOrDefault(f => f.clockId == NvGpuPublicClockId.Graphics);
                 return domain.frequency / 1000.0m;
             }
@@ -145,7 +145,7 @@ namespace OCControl.Services.Overclocking
             get
             {
                 if (_lib.GPU_GetDynamicPstatesInfoEx(_physicalGpuIndex, out var pstatesInfo) != NvAPIStatus.OK) return 0;
-                var util = pstatesInfo.utilization.FirstOrDefault(u => u.domainId == NvGpuUtilizationDomainId.Graphics);
+                var util = pstatesInfo.utilization.FirstOrDefault(u => u.domainId == NvGpuUtilizationDomainId.Gpu);
                 return (int)util.percentage;
             }
         }
@@ -155,7 +155,7 @@ namespace OCControl.Services.Overclocking
             get
             {
                 if (_lib.GPU_ClientPowerTopologyGetStatus(_physicalGpuIndex, out var topology) != NvAPIStatus.OK) return 0;
-                var power = topology.channels.FirstOrDefault(s => s.channelId == NvGpuClientPowerTopologyChannelId.Physical);
+                var power = topology.channels.FirstOrDefault(s => s.channelId == NvGpuClientPowerTopologyChannelId.TotalGpuPower);
                 return (int)power.power.mp / 1000;
             }
         }
@@ -164,7 +164,7 @@ namespace OCControl.Services.Overclocking
         {
             get
             {
-                if (_lib.GPU_GetAllClockFrequencies(_physicalGpuIndex, NvGpuClockFrequenciesClockType.CurrentFreq, out var clocks) != NvAPIStatus.OK) return 0.0m;
+                if (_lib.GPU_GetAllClockFrequencies(_physicalGpuIndex, NvGpuClockFrequenciesClockType.CurrentFrequency, out var clocks) != NvAPIStatus.OK) return 0.0m;
                 var domain = clocks.domain.FirstOrDefault(f => f.clockId == NvGpuPublicClockId.Memory);
                 return domain.frequency / 1000.0m;
             }
@@ -175,7 +175,7 @@ namespace OCControl.Services.Overclocking
             get
             {
                 if (_lib.GPU_ClientFanCoolersGetStatus(_physicalGpuIndex, out var fan) != NvAPIStatus.OK) return 0;
-                var cooler = fan.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Primary);
+                var cooler = fan.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Gpu0);
                 return (int)cooler.levelTarget;
             }
         }
@@ -185,7 +185,7 @@ namespace OCControl.Services.Overclocking
             get
             {
                 if (_lib.GPU_ClientFanCoolersGetStatus(_physicalGpuIndex, out var fan) != NvAPIStatus.OK) return 0;
-                var cooler = fan.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Primary);
+                var cooler = fan.coolers.FirstOrDefault(c => c.coolerId == NvGpuClientFanCoolersCoolerId.Gpu0);
                 return (int)cooler.rpmCurrent;
             }
         }

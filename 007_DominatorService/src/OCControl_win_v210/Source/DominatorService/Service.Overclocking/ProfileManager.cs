@@ -1,6 +1,5 @@
-using Cyberel;
 using Intel.Overclocking.SDK.Tuning;
-using OCControl.Contracts.Overclocking;
+using static OCControl.Contracts.Overclocking;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +8,6 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
-using System.Windows.Forms;
 
 namespace OCControl.Services.Overclocking
 {
@@ -32,7 +30,7 @@ namespace OCControl.Services.Overclocking
                     Logger.WriteEntry($"Apply per core freq: " +
                                       $"index {index}, ccx {ccxIndex}, core {coreIndex}, freq {freqKHz}" +
                                       $" => {result}");
-                    return result == AMDRyzenMaster.Device.ReturnCode.SUCCESS;
+                    return result == AMDRyzenMaster.Device.ReturnCode.OK;
                 }).Any(x => x == false);
             }
 
@@ -68,7 +66,7 @@ namespace OCControl.Services.Overclocking
                 else if (cpu.IsVoltageModeManual)
                 {
                     if (_cores[0].GetVIDByVoltage((double)cpu.Voltage, out var vid)
-                        != AMDRyzenMaster.Device.ReturnCode.SUCCESS)
+                        != AMDRyzenMaster.Device.ReturnCode.OK)
                         return false;
 
                     if (CpuOcSettings.Frequency.ToList().Any(x =>
@@ -94,7 +92,7 @@ namespace OCControl.Services.Overclocking
                     return true;
 
                 var mode = ConvertApplyMode(cpu, (ushort)CpuOcSettings.AutoOverclockingLevels[(int)cpu.AutoOverclockingLevel].Offset);
-                if (mode != AMDRyzenMaster.Device.OverclockingMode.OC_MODE_PRECAL)
+                if (mode != AMDRyzenMaster.Device.OverclockingMode.PerCoreFixedVoltage)
                     return true;
 
                 if (_pmTable.Data.eMode == AMDRyzenMaster.Device.OverclockingMode.OC_MODE_DISABLED)
@@ -491,6 +489,8 @@ namespace OCControl.Services.Overclocking
             private JsonProfile[] JsonProfiles { get; set; }
 
             private bool IsControlTunable(uint controlId) => _tunableControlIDs.Contains(controlId);
+
+            private bool AllowOc(uint controlId) => IsControlTunable(controlId);
         }
     }
 }

@@ -1,9 +1,5 @@
 using Microsoft.Win32;
-using OCControl.Contracts.Overclocking;
-using OCControl.Services.Common;
-using OCControl.Services.Overclocking.Amd;
-using OCControl.Services.Overclocking.Intel;
-using OCControl.Services.Overclocking.Nvidia;
+using static OCControl.Contracts.Overclocking;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -14,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 
 namespace OCControl.Services.Overclocking
 {
@@ -98,7 +93,7 @@ namespace OCControl.Services.Overclocking
 
       public static bool Start( Profile.CpuData cpu )
       {
-        if( IsProfileLocked || !_cpuTuner.IsValid( cpu ) )
+        if( IsProfileLocked || _cpuTuner.Info.IsOverclockable && !_cpuTuner.IsValid( cpu ) )
         {
           return false;
         }
