@@ -19,6 +19,20 @@ typedef struct {
 
 static subscribe_parameters recipient;
 
+/* Calls the callback from a thread of its own: the runtime attaches a thread that calls into it, and a thread that
+   stays attached would keep the program from exiting. */
+static void *deliver(void *state)
+{
+    if (strncmp(state, "suspend", 7) == 0) {
+        recipient.callback(recipient.context, 4, NULL);
+    } else if (strncmp(state, "resume", 6) == 0) {
+        recipient.callback(recipient.context, 18, NULL);
+        recipient.callback(recipient.context, 7, NULL);
+    }
+
+    return NULL;
+}
+
 static void *watch(void *unused)
 {
     const char *path = getenv("SIMULATED_MACHINE_POWER");
@@ -31,11 +45,9 @@ static void *watch(void *unused)
             fclose(file);
             remove(path);
             state[n] = 0;
-            if (strncmp(state, "suspend", 7) == 0) {
-                recipient.callback(recipient.context, 4, NULL);
-            } else if (strncmp(state, "resume", 6) == 0) {
-                recipient.callback(recipient.context, 18, NULL);
-                recipient.callback(recipient.context, 7, NULL);
+            pthread_t thread;
+            if (pthread_create(&thread, NULL, deliver, state) == 0) {
+                pthread_join(thread, NULL);
             }
         }
         usleep(200000);

@@ -4,6 +4,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 
 namespace Stubs
@@ -50,6 +51,24 @@ namespace Stubs
             return text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
                 ? long.Parse(text.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture)
                 : Convert.ToInt64(((JValue)token).Value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Writes the machine's SMBIOS identity where Windows publishes it and Cyberel.Platform reads it:
+        /// HKLM\HARDWARE\DESCRIPTION\System\BIOS (under Mono, in the registry folder MONO_REGISTRY_PATH names).
+        /// </summary>
+        public static void PublishSmbios()
+        {
+            using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            using (var bios = machine.CreateSubKey("HARDWARE\\DESCRIPTION\\System\\BIOS"))
+            {
+                foreach (var value in ((JObject)Get("smbios")).Properties())
+                {
+                    bios.SetValue(value.Name, value.Value.ToString());
+                }
+
+                bios.Flush();
+            }
         }
 
         /// <summary>Records one command the simulated machine received.</summary>

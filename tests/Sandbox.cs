@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Microsoft.Win32;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -56,11 +56,28 @@ namespace OCControl.Tests
             return folder;
         }
 
-        /// <summary>Runs the body in a new AppDomain on the machine prepared last; the body must capture nothing.</summary>
-        public static void Run(CrossAppDomainDelegate body)
+        /// <summary>Edits the running sandbox's machine file (the stand-ins read it again).</summary>
+        public static void EditMachine(Action<JObject> edit)
+        {
+            var machine = Machine;
+            edit(machine);
+            File.WriteAllText(Environment.GetEnvironmentVariable("SIMULATED_MACHINE"), machine.ToString());
+        }
+
+        /// <summary>
+        /// Runs the body in a new AppDomain on the machine prepared last; the body must capture nothing. Its configuration
+        /// points the update URLs at <paramref name="updates"/> (default: a loopback port where nothing listens).
+        /// </summary>
+        public static void Run(CrossAppDomainDelegate body, string updates = "http://127.0.0.1:9/")
         {
             var setup = AppDomain.CurrentDomain.SetupInformation;
             setup.ShadowCopyFiles = "false"; // the program keeps its data beside its assemblies
+            var config = File.Exists(setup.ConfigurationFile) ? XDocument.Load(setup.ConfigurationFile) : new XDocument(new XElement("configuration"));
+            config.Root.Add(new XElement("appSettings",
+                new XElement("add", new XAttribute("key", "ProfileFileUrl"), new XAttribute("value", updates + "Profiles2.zip")),
+                new XElement("add", new XAttribute("key", "VersionFileUrl"), new XAttribute("value", updates + "Version2.json"))));
+            setup.ConfigurationFile = Path.Combine(Folder, "sandbox.config");
+            config.Save(setup.ConfigurationFile);
             var domain = AppDomain.CreateDomain("sandbox", null, setup);
             try
             {
@@ -75,7 +92,7 @@ namespace OCControl.Tests
 
         private static void RunBody()
         {
-            WriteSmbios();
+            Stubs.SimulatedMachine.PublishSmbios();
             try
             {
                 ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("body"))();
@@ -87,26 +104,11 @@ namespace OCControl.Tests
         }
 
         /// <summary>A new machine (the sample, edited), clean Data folders, and the body run on it.</summary>
-        public static void Run(Action<JObject> edit, CrossAppDomainDelegate body)
+        public static void Run(Action<JObject> edit, CrossAppDomainDelegate body, string updates = "http://127.0.0.1:9/")
         {
             Prepare(edit);
             ClearData();
-            Run(body);
-        }
-
-        /// <summary>Writes the machine's SMBIOS identity where Windows publishes it and Cyberel.Platform reads it.</summary>
-        public static void WriteSmbios()
-        {
-            using (var reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-            using (var bios = reg.CreateSubKey("HARDWARE\\DESCRIPTION\\System\\BIOS"))
-            {
-                foreach (var value in ((JObject)Machine["smbios"]).Properties())
-                {
-                    bios.SetValue(value.Name, value.Value.ToString());
-                }
-
-                bios.Flush();
-            }
+            Run(body, updates);
         }
     }
 }

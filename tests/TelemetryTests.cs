@@ -26,7 +26,7 @@ namespace OCControl.Tests
         public TelemetryTests() => Sandbox.Prepare(); // the sample machine
 
         /// <summary>stubs/Server started on a free loopback port, storing what it receives in a folder of its own.</summary>
-        private sealed class TelemetryServer : IDisposable
+        internal sealed class TelemetryServer : IDisposable
         {
             private readonly Process _process;
 
@@ -37,7 +37,7 @@ namespace OCControl.Tests
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 var exe = Path.Combine(Sandbox.BaseDirectory, "Server.exe");
-                var arguments = $"\"{exe}\" --port {Port} --store \"{Store}\" --api-key {ApiKey} --secret {Secret} {string.Join(" ", args)}";
+                var arguments = $"\"{exe}\" {string.Join(" ", args)} --port {Port} --store \"{Store}\" --api-key {ApiKey} --secret {Secret}";
                 _process = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
                 Assert.StartsWith("Listening", _process.StandardOutput.ReadLine());
             }

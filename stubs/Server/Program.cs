@@ -2,12 +2,14 @@
 // - the Torritix telemetry web service: POST api/v1/endpointinfo (api key and HMAC checked) answers the event hub
 //   endpoint info, pointing at this server, with a fresh SAS token;
 // - the Event Hub ingestion: POST {hub}/publishers/{publisher}/messages (token checked) stores each event it receives
-//   as one JSON line in {store}/events.jsonl.
+//   as one JSON line in {store}/events.jsonl;
+// - the update server: GET .../{file} answers the file of that name (Version2.json, Profiles2.zip) from --updates DIR.
 // Usage: mono Server.exe --port N --store DIR [--api-key KEY] [--secret SECRET] [--protocols HTTPS,AMQP]
-//                        [--token-seconds 3600] [--endpoint-status 403|407] [--messages-status 407]
+//                        [--token-seconds 3600] [--endpoint-status 403|407] [--messages-status 407] [--updates DIR]
 // --endpoint-status and --messages-status make those requests fail with that status (403: with a shutdown policy).
+// At start it writes the simulated machine's SMBIOS identity (SIMULATED_MACHINE, see stubs/SimulatedMachine.cs) where
+// Windows publishes it, the registry key HKLM\HARDWARE\DESCRIPTION\System\BIOS (Mono: under MONO_REGISTRY_PATH).
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,7 +24,6 @@ namespace Stubs.Server
 {
     public static class Program
     {
-        private static readonly ConcurrentDictionary<string, DateTime> Tokens = new ConcurrentDictionary<string, DateTime>();
         private static readonly object StoreLock = new object();
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
         private static string _prefix;
@@ -33,6 +34,7 @@ namespace Stubs.Server
         private static int _tokenSeconds;
         private static int _endpointStatus;
         private static int _messagesStatus;
+        private static string _updates;
 
         public static void Main(string[] args)
         {
@@ -45,7 +47,9 @@ namespace Stubs.Server
             _tokenSeconds = int.Parse(Arg("--token-seconds", "3600"));
             _endpointStatus = int.Parse(Arg("--endpoint-status", "200"));
             _messagesStatus = int.Parse(Arg("--messages-status", "201"));
+            _updates = Arg("--updates", null);
             Directory.CreateDirectory(_store);
+            SimulatedMachine.PublishSmbios();
 
             var listener = new HttpListener();
             listener.Prefixes.Add(_prefix);
@@ -74,6 +78,13 @@ namespace Stubs.Server
                 {
                     Ingest(context, messages.Groups[1].Value, messages.Groups[2].Value, body);
                 }
+                else if (request.HttpMethod == "GET" && _updates != null && File.Exists(Path.Combine(_updates, Path.GetFileName(path))))
+                {
+                    var bytes = File.ReadAllBytes(Path.Combine(_updates, Path.GetFileName(path)));
+                    context.Response.ContentLength64 = bytes.Length;
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
                 else
                 {
                     Answer(context, 404, null);
@@ -91,12 +102,7 @@ namespace Stubs.Server
         {
             var request = JObject.Parse(body);
             string text = string.Join("&", new[] { "Entropy", "SerialNumber", "GeoID" }.Select(n => $"{n}={request[n]}"));
-            string hmac;
-            using (var sha = new HMACSHA256(Encoding.UTF8.GetBytes(_secret)))
-            {
-                hmac = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(text)));
-            }
-            if (context.Request.Headers["PlatinumAuthorizationKey"] != _apiKey || context.Request.Headers["PlatinumHmac"] != hmac)
+            if (context.Request.Headers["PlatinumAuthorizationKey"] != _apiKey || context.Request.Headers["PlatinumHmac"] != Hmac(text))
             {
                 Answer(context, 401, null);
             }
@@ -111,8 +117,8 @@ namespace Stubs.Server
             else
             {
                 var now = DateTime.UtcNow;
-                string token = $"SharedAccessSignature sr={Uri.EscapeDataString(_prefix)}&sig={Guid.NewGuid():N}&se={now.AddSeconds(_tokenSeconds):s}&skn=send";
-                Tokens[token] = now.AddSeconds(_tokenSeconds);
+                string expiry = $"{now.AddSeconds(_tokenSeconds):s}";
+                string token = $"SharedAccessSignature sr={Uri.EscapeDataString(_prefix)}&sig={Uri.EscapeDataString(Hmac(_prefix + expiry))}&se={expiry}&skn=send";
                 Answer(context, 200, new JArray(new JObject
                 {
                     ["NamespaceUrl"] = _prefix,
@@ -131,7 +137,8 @@ namespace Stubs.Server
         private static void Ingest(HttpListenerContext context, string hub, string publisher, string body)
         {
             string token = context.Request.Headers["Authorization"] ?? string.Empty;
-            if (!Tokens.TryGetValue(token, out DateTime expires) || expires < DateTime.UtcNow)
+            var expiry = Regex.Match(token, "&se=([^&]+)").Groups[1].Value;
+            if (!token.Contains($"&sig={Uri.EscapeDataString(Hmac(_prefix + expiry))}&") || !DateTime.TryParse(expiry, out DateTime expires) || expires < DateTime.UtcNow)
             {
                 Answer(context, 401, null);
                 return;
@@ -153,6 +160,15 @@ namespace Stubs.Server
                 }
             }
             Answer(context, 201, null);
+        }
+
+        /// <summary>HMAC-SHA256 with the secret, in base64: the request signatures and the SAS tokens this server issues.</summary>
+        private static string Hmac(string text)
+        {
+            using (var sha = new HMACSHA256(Encoding.UTF8.GetBytes(_secret)))
+            {
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(text)));
+            }
         }
 
         private static void Answer(HttpListenerContext context, int status, JToken body)

@@ -40,8 +40,8 @@ namespace OCControl.Services.Overclocking
         private static string CpuConfigPath { get; } = Path.Combine(ProfileDirectoryPath, "Config.json");
         private static string GpuConfigPath { get; } = Path.Combine(ProfileDirectoryPath, "GpuConfig.json");
         private static string CustomProfilePath { get; } = Path.Combine(ProfileDirectoryPath, "Profile.json");
-        private static string ProfileFileUrl { get; } = "https://updates.example/OCControls/Profiles2.zip";
-        private static string VersionFileUrl { get; } = "https://updates.example/OCControls/Version2.json";
+        private static string ProfileFileUrl { get; } = System.Configuration.ConfigurationManager.AppSettings["ProfileFileUrl"] ?? "https://updates.example/OCControls/Profiles2.zip";
+        private static string VersionFileUrl { get; } = System.Configuration.ConfigurationManager.AppSettings["VersionFileUrl"] ?? "https://updates.example/OCControls/Version2.json";
 
         public static int CpuConfigVersion { get; private set; }
         public static int GpuConfigVersion { get; private set; }
