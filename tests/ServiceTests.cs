@@ -69,7 +69,7 @@ namespace OCControl.Tests
             var config = Path.Combine(Folder, "OCControl.Service.exe.config");
             File.WriteAllText(config, File.ReadAllText(config)
                 .Replace(":8731/", $":{OverclockingPort}/").Replace(":8732/", $":{ThermalPort}/")
-                .Replace("<appSettings>", $"<appSettings><add key=\"TelemetryEndpoint\" value=\"http://127.0.0.1:{telemetryPort}/\" />"));
+                .Replace("http://127.0.0.1:8080/", $"http://127.0.0.1:{telemetryPort}/"));
             var start = new ProcessStartInfo("mono", Path.Combine(Folder, "OCControl.Service.exe")) { UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables["SIMULATED_MACHINE_POWER"] = Path.Combine(Folder, "power");
             var process = Process.Start(start);
