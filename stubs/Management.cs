@@ -224,7 +224,6 @@ namespace System.Management
                 .ToList();
         }
 
-        public int Count => _objects.Count;
         public ManagementObjectEnumerator GetEnumerator() => new ManagementObjectEnumerator(_objects.GetEnumerator());
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
