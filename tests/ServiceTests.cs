@@ -12,25 +12,34 @@ using Xunit;
 namespace OCControl.Tests
 {
     /// <summary>The built program started as a user would: its own process and folder, on the sample machine.</summary>
-    public class ServiceTests
+    public class ServiceTests : IDisposable
     {
         private readonly string Folder = Path.Combine(Sandbox.Prepare(), "service");
         private readonly int OverclockingPort = FreePort(), ThermalPort = FreePort();
 
         public ServiceTests()
         {
-            // the service keeps its telemetry (stored events, the event hub endpoint cached for an hour) in one folder of
-            // the machine, and each test has a telemetry server of its own
-            var telemetry = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "Telemetry", "<APP_ID>");
-            if (Directory.Exists(telemetry))
-            {
-                Directory.Delete(telemetry, true);
-            }
-
+            ClearTelemetry();
             Directory.CreateDirectory(Folder);
             foreach (var file in Directory.GetFiles(Sandbox.BaseDirectory))
             {
                 File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)), true);
+            }
+        }
+
+        /// <summary>Clears the telemetry after each test too, so that a later run of the service doesn't pick it up.</summary>
+        public void Dispose() => ClearTelemetry();
+
+        /// <summary>
+        /// The service keeps its telemetry (stored events, the event hub endpoint cached for an hour) in one folder of the
+        /// machine, and each test has a telemetry server of its own.
+        /// </summary>
+        private static void ClearTelemetry()
+        {
+            var telemetry = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "Telemetry", "<APP_ID>");
+            if (Directory.Exists(telemetry))
+            {
+                Directory.Delete(telemetry, true);
             }
         }
 
