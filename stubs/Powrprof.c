@@ -43,11 +43,13 @@ static void *watch(void *unused)
         if (file) {
             size_t n = fread(state, 1, sizeof state - 1, file);
             fclose(file);
-            remove(path);
-            state[n] = 0;
-            pthread_t thread;
-            if (pthread_create(&thread, NULL, deliver, state) == 0) {
-                pthread_join(thread, NULL);
+            if (n > 0) { /* else created but not written yet */
+                remove(path);
+                state[n] = 0;
+                pthread_t thread;
+                if (pthread_create(&thread, NULL, deliver, state) == 0) {
+                    pthread_join(thread, NULL);
+                }
             }
         }
         usleep(200000);

@@ -19,6 +19,7 @@ namespace OCControl.Services
         private ServiceHost[] _hosts = new ServiceHost[0];
         private QueueMessageClient _telemetry;
         private Timer _heartbeat;
+        private bool _stopped;
 
         public static void Main(string[] args)
         {
@@ -32,6 +33,7 @@ namespace OCControl.Services
             service.OnStart(args);
             WaitForStop();
             service.OnStop();
+            Environment.Exit(0); // Mono's return from Main aborts the idle thread-pool threads and can wait up to a minute for them
         }
 
         private static void WaitForStop()
@@ -79,7 +81,13 @@ namespace OCControl.Services
 
         protected override void OnStop()
         {
-            _heartbeat?.Dispose();
+            // A send in progress ends first: the runtime's exit would abort it, and the client then waits out its retries.
+            lock (_telemetry)
+            {
+                _stopped = true;
+                _heartbeat?.Dispose();
+            }
+
             Cyberel.Events.Power -= OnPower;
             foreach (var host in _hosts)
             {
@@ -104,6 +112,17 @@ namespace OCControl.Services
 
         /// <summary>The first-run ping once, the heartbeat once a day, then the stored events.</summary>
         private void SendTelemetry()
+        {
+            lock (_telemetry)
+            {
+                if (!_stopped)
+                {
+                    SendTelemetryEvents();
+                }
+            }
+        }
+
+        private void SendTelemetryEvents()
         {
             try
             {
