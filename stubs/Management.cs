@@ -3,6 +3,7 @@
 // The BIOS's ACPI-WMI object (root\WMI SOLRATRAWmiMethodFunction) answers each method from the "bios" table:
 // method -> number (the answer to every call) or object (arg2 as "0x..." or decimal -> argr, "*" for any other arg2).
 // Every method invoked is written to the machine log. Event watchers start and stop and raise nothing.
+// As on Windows, Win32_OperatingSystem.Reboot needs the shutdown privilege: its scope's connection must enable privileges.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,10 +27,23 @@ namespace System.Management
 
     public class InvokeMethodOptions { }
 
+    public class ConnectionOptions
+    {
+        public bool EnablePrivileges { get; set; }
+    }
+
     public class ManagementScope
     {
-        public ManagementScope(string path) => Path = path;
+        public ManagementScope(string path) : this(path, new ConnectionOptions()) { }
+
+        public ManagementScope(string path, ConnectionOptions options)
+        {
+            Path = path;
+            Options = options;
+        }
+
         public string Path { get; }
+        public ConnectionOptions Options { get; }
     }
 
     public class ManagementPath
@@ -123,15 +137,17 @@ namespace System.Management
     {
         private const string BiosClass = "SOLRATRAWmiMethodFunction";
 
-        public ManagementObject(string scopeString, string pathString, ObjectGetOptions options)
+        public ManagementObject(string scopeString, string pathString, ObjectGetOptions options) : this(new ManagementScope(scopeString), pathString) { }
+
+        internal ManagementObject(ManagementScope scope, string pathString)
         {
-            Scope = new ManagementScope(scopeString);
+            Scope = scope;
             ClassPath = new ManagementPath(pathString);
         }
 
-        internal ManagementObject(string className, JObject properties)
+        internal ManagementObject(string className, JObject properties, ManagementScope scope)
         {
-            Scope = new ManagementScope("root\\cimv2");
+            Scope = scope ?? new ManagementScope("root\\cimv2");
             ClassPath = new ManagementPath(className);
             foreach (var p in properties.Properties())
             {
@@ -162,6 +178,11 @@ namespace System.Management
             var result = new ManagementBaseObject();
             if (ClassPath.ClassName != BiosClass)
             {
+                if (methodName == "Reboot" && !Scope.Options.EnablePrivileges)
+                {
+                    throw new ManagementException("Privilege not held");
+                }
+
                 SimulatedMachine.Log($"WMI {ClassPath.ClassName}.{methodName}");
                 result["ReturnValue"] = 0u;
                 return result;
@@ -204,23 +225,23 @@ namespace System.Management
     {
         public ManagementClass(string path) : base("root\\cimv2", path, null) { }
 
-        public ManagementClass(ManagementScope scope, ManagementPath path, ObjectGetOptions options) : base(scope.Path, path.Path, options) { }
+        public ManagementClass(ManagementScope scope, ManagementPath path, ObjectGetOptions options) : base(scope, path.Path) { }
 
         public MethodDataCollection Methods => new MethodDataCollection(BiosMethods);
 
-        public ManagementObjectCollection GetInstances() => new ManagementObjectCollection(ClassPath.ClassName, null);
+        public ManagementObjectCollection GetInstances() => new ManagementObjectCollection(ClassPath.ClassName, null, Scope);
     }
 
     public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
-        internal ManagementObjectCollection(string className, Func<JObject, bool> where)
+        internal ManagementObjectCollection(string className, Func<JObject, bool> where, ManagementScope scope = null)
         {
             _objects = ((SimulatedMachine.Get("wmi") as JObject)?[className] as JArray ?? new JArray())
                 .OfType<JObject>()
                 .Where(o => where == null || where(o))
-                .Select(o => new ManagementObject(className, o))
+                .Select(o => new ManagementObject(className, o, scope))
                 .ToList();
         }
 

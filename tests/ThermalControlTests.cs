@@ -22,7 +22,7 @@ namespace OCControl.Tests
         [Fact]
         public void SystemInfoReportsTheMachinesFansSensorsAndModes()
         {
-            Sandbox.Run(m => m["bios"]["Thermal_Information"]["0x3309"] = 4700, () =>
+            Sandbox.Run(m => { m["bios"]["Thermal_Information"]["0x3309"] = 4700; m["bios"]["GetFanSensors"]["0x3201"] = 0; }, () =>
             {
                 var (ok, info) = new ThermalControl().GetSystemInfo();
 
@@ -33,6 +33,7 @@ namespace OCControl.Tests
                 Assert.Equal(new[] { 50, 51 }, info.Fans.Select(f => f.Id));
                 Assert.Equal(new[] { 900, 4700 }, new[] { info.Fans[1].MinRpm, info.Fans[1].MaxRpm });
                 Assert.Equal(new[] { 2 }, info.Fans[1].SensorIds);
+                Assert.Empty(info.Fans[0].SensorIds); // a fan without related sensors is listed too
                 // the BIOS default first, then in the service's order; G-mode is not a listed mode
                 Assert.Equal(new[] { ThermalModes.Balanced, ThermalModes.Performance, ThermalModes.Quiet, ThermalModes.FullSpeed }, info.ThermalModes);
             });
@@ -172,10 +173,12 @@ namespace OCControl.Tests
                 predefinedMode.ThermalMode = ThermalModes.Performance;
                 var offTheScale = Custom(150);
                 offTheScale.Fans = new[] { offTheScale.Fans[0] };
+                var oneFanOffTheScale = Custom(150);
 
                 Assert.False(control.AddProfile(readOnly));
                 Assert.False(control.AddProfile(predefinedMode));
                 Assert.False(control.AddProfile(offTheScale));
+                Assert.False(control.AddProfile(oneFanOffTheScale));
 
                 var balanced = Predefined(ThermalModes.Balanced);
                 var edited = Custom(10);

@@ -317,7 +317,7 @@ namespace Torritix.Pla.SDKPlatformWrapper.Product
         {
             try
             {
-                var keyObj = GetKeyFromKeyName(key, RegistryView.Registry64, false) ?? GetKeyFromKeyName(key, RegistryView.Registry32, false);
+                using (var keyObj = GetKeyFromKeyName(key, RegistryView.Registry64, false) ?? GetKeyFromKeyName(key, RegistryView.Registry32, false))
                 if (keyObj != null)
                 {
                     return keyObj.GetValue(valueName);

@@ -2430,7 +2430,7 @@ namespace OCControl.Services
                                 Id = id
                             }
                         };
-                        if (GetFanRelatdSensorsById(id, fan.Info.SensorIds) != ApiStatus.Success)
+                        if (sensorsCount > 0 && GetFanRelatdSensorsById(id, fan.Info.SensorIds) != ApiStatus.Success)
                             return ApiStatus.Failure;
 
                         fans.Add(fan);
@@ -2601,6 +2601,7 @@ namespace OCControl.Services
         {
             private readonly Func<T, T> _func;
             private readonly TimeSpan _timeSpan;
+            private readonly object _lock = new object();
             private T _data;
             private DateTime _timeStamp = DateTime.UtcNow.AddYears(-10);
             public bool IsDefault { get; private set; }
@@ -2619,7 +2620,7 @@ namespace OCControl.Services
             {
                 get
                 {
-                    lock ((object) _data)
+                    lock (_lock)
                     {
                         _data = _func(_data);
                         _timeStamp = DateTime.UtcNow;

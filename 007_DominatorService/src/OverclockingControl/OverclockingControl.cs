@@ -143,7 +143,7 @@ namespace OCControl.Services
 
         public bool Reboot()
         {
-            using (var os = new ManagementClass("Win32_OperatingSystem"))
+            using (var os = new ManagementClass(new ManagementScope(@"root\cimv2", new ConnectionOptions { EnablePrivileges = true }), new ManagementPath("Win32_OperatingSystem"), null))
             using (var instances = os.GetInstances())
             {
                 foreach (ManagementObject instance in instances)

@@ -307,8 +307,9 @@ namespace OCControl.Services.Overclocking
                     return true;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.WriteEntry(ex.ToString());
             }
             return false;
         }
@@ -396,9 +397,7 @@ namespace OCControl.Services.Overclocking
                 return false;
 
             _profiles.Add(profile);
-            SaveProfiles();
-
-            return true;
+            return SaveProfiles();
         }
 
         public static bool UpdateProfile(Profile profile)
@@ -410,9 +409,7 @@ namespace OCControl.Services.Overclocking
                 return false;
 
             _profiles[index] = profile;
-            SaveProfiles();
-
-            return true;
+            return SaveProfiles();
         }
 
         public static bool RemoveProfile(Guid profileId)
@@ -425,9 +422,7 @@ namespace OCControl.Services.Overclocking
 
             _cpuTuner.DeleteProfile(profileId);
             _profiles.RemoveAt(index);
-            SaveProfiles();
-
-            return true;
+            return SaveProfiles();
         }
 
         public static void Reset()

@@ -282,7 +282,7 @@ namespace Torritix.Pla.P1.MessageClient
                 traceId = "Get current date time in UTC";
                 DateTime utcTime = DateTime.UtcNow;
                 traceId = "Build file name and folder path";
-                string messageFilePath = $"{rootPath}{Path.DirectorySeparatorChar}{utcTime.Date.ToString(FileHelper.Date_Folder_Format)}{Path.DirectorySeparatorChar}{utcTime.ToString("hhmm")}{eventId}{Text_File_Extention}";
+                string messageFilePath = $"{rootPath}{Path.DirectorySeparatorChar}{utcTime.Date.ToString(FileHelper.Date_Folder_Format)}{Path.DirectorySeparatorChar}{utcTime.ToString("HHmm")}{eventId}{Text_File_Extention}";
                 traceId = "Save message file";
                 FileHelper.VerifyAndSaveFile(rootPath, PlatinumBatchOptions._instance.MaxStoredMessages, messageFilePath, eventJson);
             }
@@ -442,6 +442,7 @@ namespace Torritix.Pla.P1.MessageClient
                     SecureFileHelper.CreateSecureDirectory(workingFolder);
                     do
                     {
+                        batch.Dispose();
                         batch = new EventDataBatch(BATCH_MEMORY_SIZE);
                         List<EventData> messagesForEhSend = new List<EventData>();
                         traceMessage = "Get next event details for sending";
@@ -904,6 +905,7 @@ namespace Torritix.Pla.P1.MessageClient
                     count += ed.Count;
                     Console.Write($"Sent {ed.Count} messages in the batch.");
                     ed = eventHubClient.CreateBatch();
+                    ed.TryAdd(item);
                 }
             }
 
@@ -913,7 +915,7 @@ namespace Torritix.Pla.P1.MessageClient
                 count += ed.Count;
                 Console.Write($"Sent {ed.Count} messages in the batch.");
             }
-            return true;
+            return count == messages.Count;
         }
 
         private static bool SendEventViaHttp(MessageClientConfiguration configuration, EndPointInfo endpoint, List<string> messagesToSend)

@@ -349,7 +349,8 @@ namespace OCControl.Services.Overclocking
                     {
                         SetBoostOffsetAgain();
                     }
-                    ret = ApplySetting(fullMode, cpuProfile.Cpu, setting, boostOffset, out bool _);
+                    ret = ApplySetting(fullMode, cpuProfile.Cpu, setting, boostOffset, out bool reboot);
+                    cpuRebootRequired |= reboot;
                 }
                 else if (pmInfo.eMode == OverclockingMode.AllCoreFixedFrequency)
                 {

@@ -67,7 +67,7 @@ namespace OCControl.Services.Thermal
             if (profile != null &&
                 !profile.IsReadOnly &&
                 profile.ThermalMode == ThermalModes.Custom &&
-                profile.Fans != null && profile.Fans.Any(x => Enum.IsDefined(typeof(FanSettings.ControlMode), x.Mode) && x.FixedOffset >= 0 && x.FixedOffset <= 100)
+                profile.Fans != null && profile.Fans.Any() && profile.Fans.All(x => Enum.IsDefined(typeof(FanSettings.ControlMode), x.Mode) && x.FixedOffset >= 0 && x.FixedOffset <= 100)
                )
             {
                 return true;
@@ -211,8 +211,7 @@ namespace OCControl.Services.Thermal
                 )
             {
                 _profiles.Add(profile);
-                SaveProfiles();
-                return true;
+                return SaveProfiles();
             }
 
             return false;
@@ -228,8 +227,7 @@ namespace OCControl.Services.Thermal
                 if (index != -1)
                 {
                     _profiles[index] = profile;
-                    SaveProfiles();
-                    return true;
+                    return SaveProfiles();
                 }
             }
             return false;
@@ -242,8 +240,7 @@ namespace OCControl.Services.Thermal
             if ((index = _profiles.FindIndex(p => p.Id == profileId?.Id && !p.IsReadOnly)) > -1)
             {
                 _profiles.RemoveAt(index);
-                SaveProfiles();
-                return true;
+                return SaveProfiles();
             }
 
             return false;
@@ -256,8 +253,7 @@ namespace OCControl.Services.Thermal
                 ActiveProfileId = profileId;
                 SystemActiveProfileId = systemProfileId;
                 IsGMode = false;
-                SaveProfiles();
-                return true;
+                return SaveProfiles();
             }
 
             return false;

@@ -454,7 +454,7 @@ namespace OCControl.Services.Overclocking
                             lock (CompressedProfilePath)
                             {
                                 try { File.Delete(CompressedProfilePath); } catch { }
-                                try { File.Move(tempPath, CompressedProfilePath); } catch { }
+                                try { File.Move(tempPath, CompressedProfilePath); } catch { Result = false; }
                             }
                         }
                         ProgressPercentage = 100;
