@@ -108,6 +108,22 @@ namespace OCControl.Tests
         }
 
         [Fact]
+        public void EventThatDoesNotFitTheBatchIsSentInTheNext()
+        {
+            using (var server = new TelemetryServer())
+            {
+                var client = Client(server);
+                var events = Enumerable.Range(0, 5).Select(i => Event(new string('x', 60000))).ToList();
+                events.ForEach(client.QueueEvent);
+
+                client.SendStoredEvents();
+
+                Assert.Equal(5, server.Events.Count);
+                Assert.Empty(StoredFiles(client));
+            }
+        }
+
+        [Fact]
         public void EventSentNowArrivesOverHttps()
         {
             using (var server = new TelemetryServer())

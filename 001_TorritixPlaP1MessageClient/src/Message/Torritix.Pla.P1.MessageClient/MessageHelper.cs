@@ -530,6 +530,7 @@ namespace Torritix.Pla.P1.MessageClient
                                             }
                                             else
                                             {
+                                                File.Move(path2, path1); // sent with the next batch
                                                 break;
                                             }
                                         }
