@@ -1,4 +1,4 @@
-// Stand-in for the NvAPI wrapper's library class and the status and enums that 004's NvAPI.cs lacks: only the members
+// Stand-in for the NvAPI wrapper's library class and the status and enums that the service's NvAPI/NvAPI.cs lacks: only the members
 // the program calls. It needs NvAPI.cs's structs, so it is compiled beside them into the service (not into Stubs).
 // GPUs come from the simulated machine's "gpus.nvidia" list; each entry gives its identity ("name", "pciId" as
 // device << 16 | vendor, "subSystemId", "busNumber", "coreCount", "external", "integrated"), whether its clocks,
