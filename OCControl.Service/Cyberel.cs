@@ -1368,8 +1368,8 @@ namespace OCControl.Services
             static Events()
             {
                 IntPtr recipientHandle = default;
-                Win32.PowerRegisterSuspendResumeNotification(2, ref _recipient, ref recipientHandle);
-                Win32.PowerSettingRegisterNotification(ref Win32.GUID_ACDC_POWER_SOURCE, 2, ref _recipient, ref recipientHandle);
+                Win32.PowerRegisterSuspendResumeNotification(Win32.DEVICE_NOTIFY_CALLBACK, ref _recipient, ref recipientHandle);
+                Win32.PowerSettingRegisterNotification(ref Win32.GUID_ACDC_POWER_SOURCE, Win32.DEVICE_NOTIFY_CALLBACK, ref _recipient, ref recipientHandle);
 
                 _biosWatcher.EventArrived += (sender, e) =>
                 {
@@ -1408,7 +1408,7 @@ namespace OCControl.Services
                 }
 
                 [DllImport("Powrprof.dll", SetLastError = true)]
-                public static extern uint PowerRegisterSuspendResumeNotification(uint flags, ref DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS receipient, ref IntPtr registrationHandle);
+                public static extern uint PowerRegisterSuspendResumeNotification(uint flags, ref DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS recipient, ref IntPtr registrationHandle);
 
                 [DllImport("Powrprof.dll", SetLastError = true)]
                 public static extern uint PowerSettingRegisterNotification(ref Guid settingGuid, uint flags, ref DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS recipient, ref IntPtr registrationHandle);
@@ -1520,15 +1520,15 @@ namespace OCControl.Services
 
             public static bool ApplyProfile(int index, out bool rebootRequired)
             {
-                bool noReboot;
+                bool rebootPending;
                 
-                rebootRequired = noReboot = false;
+                rebootRequired = rebootPending = false;
 
-                if (!noReboot && index >= 0 && index < 256 && Wmi.Invoke(_methodName, index << 8 | 3, out var argr))
+                if (!rebootPending && index >= 0 && index < 256 && Wmi.Invoke(_methodName, index << 8 | 3, out var argr))
                 {
-                    rebootRequired = noReboot = argr == 0;
+                    rebootRequired = rebootPending = argr == 0;
 
-                    return noReboot || !(rebootRequired = argr != 1);
+                    return rebootPending || !(rebootRequired = argr != 1);
                 }
 
                 return false;
@@ -1545,15 +1545,15 @@ namespace OCControl.Services
 
             public static bool ApplyProfile(int index, out bool rebootRequired)
             {
-                bool noReboot;
+                bool rebootPending;
                 
-                rebootRequired = noReboot = false;
+                rebootRequired = rebootPending = false;
 
-                if (!noReboot && index >= 0 && index < 256 && Wmi.Invoke(_methodName, index << 8 | 3, out var argr))
+                if (!rebootPending && index >= 0 && index < 256 && Wmi.Invoke(_methodName, index << 8 | 3, out var argr))
                 {
-                    rebootRequired = noReboot = argr == 0;
+                    rebootRequired = rebootPending = argr == 0;
 
-                    return noReboot || !(rebootRequired = argr != 1);
+                    return rebootPending || !(rebootRequired = argr != 1);
                 }
 
                 return false;
@@ -1700,9 +1700,9 @@ namespace OCControl.Services
                 Manufacturer = string.Empty;
 
                 using (var searcher = new ManagementClass("Win32_Processor"))
-                using (var processores = searcher.GetInstances())
+                using (var processors = searcher.GetInstances())
                 {
-                    foreach (var processor in processores)
+                    foreach (var processor in processors)
                     {
                         Name = processor.Properties["Name"].Value.ToString().TrimEnd(' ');
                         Manufacturer = processor.Properties["Manufacturer"].Value.ToString().TrimEnd(' ');
@@ -2276,10 +2276,10 @@ namespace OCControl.Services
 
             public static ApiStatus ApplyThermalMode(int thermalMode)
             {
-                var status = ThermalModeId.First <= (ThermalModeId) thermalMode && (ThermalModeId) thermalMode <= ThermalModeId.Last
+                var isValidMode = ThermalModeId.First <= (ThermalModeId) thermalMode && (ThermalModeId) thermalMode <= ThermalModeId.Last
                     || thermalMode == (int) ThermalModeId.Customized;
 
-                if (status)
+                if (isValidMode)
                 {
                     if (!WMIMethod(ThermalControlMethod, thermalMode << 8 | 1, out var result) || result != 0)
                         return ApiStatus.Failure;
@@ -2375,10 +2375,10 @@ namespace OCControl.Services
                     return ApiStatus.Failure;
 
                 var fanCount = fanSensorCounts & 0xff;
-                var fanSensorsCounts = fanSensorCounts >> 8 & 0xff;
+                var sensorCount = fanSensorCounts >> 8 & 0xff;
                 var profileCount = fanSensorCounts >> 16 & 0xff;
-                var disabledProfile = fanSensorCounts >> 24 & 0xff;
-                var allCount = fanCount + fanSensorsCounts + profileCount + disabledProfile;
+                var disabledProfileCount = fanSensorCounts >> 24 & 0xff;
+                var allCount = fanCount + sensorCount + profileCount + disabledProfileCount;
                 if (GetFans(0, allCount) != ApiStatus.Success)
                 {
                     return ApiStatus.Failure;
@@ -2430,7 +2430,7 @@ namespace OCControl.Services
                                 Id = id
                             }
                         };
-                        if (sensorsCount > 0 && GetFanRelatdSensorsById(id, fan.Info.SensorIds) != ApiStatus.Success)
+                        if (sensorsCount > 0 && GetFanRelatedSensorsById(id, fan.Info.SensorIds) != ApiStatus.Success)
                             return ApiStatus.Failure;
 
                         fans.Add(fan);
@@ -2524,10 +2524,10 @@ namespace OCControl.Services
                 if (index < 0 || index > 0xff)
                     return ApiStatus.Failure;
 
-                if (WMIMethod(ThermalInfoMethod, index << 8 | 3, out var fanInfo) && fanInfo != -1)
+                if (WMIMethod(ThermalInfoMethod, index << 8 | 3, out var controlInfo) && controlInfo != -1)
                 {
-                    id = fanInfo & 0xff;
-                    isReadOnly = (fanInfo >> 8 & 0xff) > 0;
+                    id = controlInfo & 0xff;
+                    isReadOnly = (controlInfo >> 8 & 0xff) > 0;
 
                     return ApiStatus.Success;
                 }
@@ -2571,7 +2571,7 @@ namespace OCControl.Services
                 return ApiStatus.Success;
             }
 
-            private static ApiStatus GetFanRelatdSensorsById(int fanId, int[] sensors)
+            private static ApiStatus GetFanRelatedSensorsById(int fanId, int[] sensors)
             {
                 if (FanId.First > (FanId) fanId || (FanId) fanId > FanId.Last || sensors == null || sensors.Length == 0)
                     return ApiStatus.Failure;
