@@ -21,8 +21,8 @@ namespace Torritix.Pla.P1.MessageClient
     internal class MessageHelper
     {
         #region MagicValues
-        private const char Data_Seperator = '|';
-        private const string Text_File_Extention = ".txt";
+        private const char Data_Separator = '|';
+        private const string Text_File_Extension = ".txt";
 
         private const string EVENT_SENDING_PROTOCOL_KEY = "PROTO";
         private const string AMQP_PROTOCOL = "AMQP";
@@ -46,8 +46,7 @@ namespace Torritix.Pla.P1.MessageClient
             client.DefaultRequestHeaders.Add("PlatinumAuthorizationKey", apiKey); 
             client.DefaultRequestHeaders.Add("PlatinumHmac", hmac);
             client.BaseAddress = new Uri(webSvcEndPoint);
-            TimeSpan timeout = new TimeSpan(0, 0, timeOut);
-            client.Timeout = timeout;
+            client.Timeout = new TimeSpan(0, 0, timeOut);
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));            
             return client;
         }
@@ -58,7 +57,7 @@ namespace Torritix.Pla.P1.MessageClient
         private const string AMQP_FAILURE_TAG_VALUE = "QUARTZ";
         private const string HTTP_EVENT_USER_PROPERTY_TAG = "UserProperties";
         private const string HTTP_BATCH_SEND_CONTENT_TYPE = "application/vnd.microsoft.servicebus.json";
-        private const int EVENTHUB_WEBCLIENT_RETRY_INERVAL = 15; // in seconds
+        private const int EVENTHUB_WEBCLIENT_RETRY_INTERVAL = 15; // in seconds
 
         /// <summary>
         /// Retrieves Http Client for the defined eventHub
@@ -69,8 +68,7 @@ namespace Torritix.Pla.P1.MessageClient
         private static HttpClient MakeEventHubClient(string eventHubUri, EndPointInfo endpoint, int timeOut, ProxySettings proxySetting)
         {
             HttpClient client = MakeHttpClient(eventHubUri, proxySetting);
-            TimeSpan timeout = new TimeSpan(0, 0, timeOut);
-            client.Timeout = timeout;
+            client.Timeout = new TimeSpan(0, 0, timeOut);
             client.DefaultRequestHeaders.TryAddWithoutValidation(AUTHORIZATION_HEADER, endpoint.Token);
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add(MessageHelper.EVENT_SENDING_PROTOCOL_KEY, MessageHelper.HTTP_PROTOCOL);
@@ -282,7 +280,7 @@ namespace Torritix.Pla.P1.MessageClient
                 traceId = "Get current date time in UTC";
                 DateTime utcTime = DateTime.UtcNow;
                 traceId = "Build file name and folder path";
-                string messageFilePath = $"{rootPath}{Path.DirectorySeparatorChar}{utcTime.Date.ToString(FileHelper.Date_Folder_Format)}{Path.DirectorySeparatorChar}{utcTime.ToString("HHmm")}{eventId}{Text_File_Extention}";
+                string messageFilePath = $"{rootPath}{Path.DirectorySeparatorChar}{utcTime.Date.ToString(FileHelper.Date_Folder_Format)}{Path.DirectorySeparatorChar}{utcTime.ToString("HHmm")}{eventId}{Text_File_Extension}";
                 traceId = "Save message file";
                 FileHelper.VerifyAndSaveFile(rootPath, PlatinumBatchOptions._instance.MaxStoredMessages, messageFilePath, eventJson);
             }
@@ -346,7 +344,7 @@ namespace Torritix.Pla.P1.MessageClient
             List<string> unreadableFilesToCleanup = new List<string>();
             bool isProfileToBeCreated = true;
             EventHubClient eventHubClient = null;
-            List<string> transmissionProtocoList = new List<string>() { HTTP_PROTOCOL, AMQP_PROTOCOL };
+            List<string> transmissionProtocolList = new List<string>() { HTTP_PROTOCOL, AMQP_PROTOCOL };
             EventDataBatch batch = new EventDataBatch(BATCH_MEMORY_SIZE);
             try
             {
@@ -429,14 +427,14 @@ namespace Torritix.Pla.P1.MessageClient
                         List<string> validProtocolFromService = new List<string>();
                         foreach (var item in protocolOrder)
                         {
-                            if (transmissionProtocoList.Contains(item.ToUpper()))
+                            if (transmissionProtocolList.Contains(item.ToUpper()))
                             {
                                 validProtocolFromService.Add(item);
                             }
                         }
                         if (validProtocolFromService.Count > 0)
                         {
-                            transmissionProtocoList = protocolOrder;
+                            transmissionProtocolList = protocolOrder;
                         }
                     }
                     SecureFileHelper.CreateSecureDirectory(workingFolder);
@@ -457,13 +455,13 @@ namespace Torritix.Pla.P1.MessageClient
                                 try
                                 {
                                     traceMessage = "Build File Path";
-                                    string path1 = $"{rootPath}{Path.DirectorySeparatorChar}{file}";
-                                    string path2 = $"{workingFolder}{Path.DirectorySeparatorChar}{file}";
+                                    string storedFilePath = $"{rootPath}{Path.DirectorySeparatorChar}{file}";
+                                    string workingFilePath = $"{workingFolder}{Path.DirectorySeparatorChar}{file}";
                                     traceMessage = "Check if file can be deleted by current user";
-                                    new FileInfo(path2).Directory.Create();
-                                    File.Move(path1, path2);
+                                    new FileInfo(workingFilePath).Directory.Create();
+                                    File.Move(storedFilePath, workingFilePath);
                                     traceMessage = "get encrypted message from file";
-                                    SecureString secureString = FileHelper.GetEncryptedMessageFromFile(path2);
+                                    SecureString secureString = FileHelper.GetEncryptedMessageFromFile(workingFilePath);
                                     if (secureString.Length > 0)
                                     {
                                         traceMessage = "Check decryption requirement";
@@ -530,7 +528,7 @@ namespace Torritix.Pla.P1.MessageClient
                                             }
                                             else
                                             {
-                                                File.Move(path2, path1); // sent with the next batch
+                                                File.Move(workingFilePath, storedFilePath); // sent with the next batch
                                                 break;
                                             }
                                         }
@@ -564,7 +562,7 @@ namespace Torritix.Pla.P1.MessageClient
                         {
                             traceMessage = "Send()";
                             bool success = false;
-                            foreach (string transmissionProtocol in transmissionProtocoList)
+                            foreach (string transmissionProtocol in transmissionProtocolList)
                             {
                                 if (endPointToUse.HasExpired)
                                 {
@@ -629,9 +627,9 @@ namespace Torritix.Pla.P1.MessageClient
                                 endpointInfo = null;
                                 messagesToSend.Clear();
                                 euids.Clear();
-                                Exception exx = new Exception("EventHub Send Failure");
-                                exx.Data.Add(SettingHelper.GetOfflineExceptionName(), true);
-                                throw exx;
+                                Exception sendFailure = new Exception("EventHub Send Failure");
+                                sendFailure.Data.Add(SettingHelper.GetOfflineExceptionName(), true);
+                                throw sendFailure;
                             }
                         }
 
@@ -698,7 +696,7 @@ namespace Torritix.Pla.P1.MessageClient
             uri += string.Format("{0}/publishers/{1}/messages", endpoint.EventHubName, endpoint.Publisher);
             try
             {
-                if (Encoding.UTF8.GetByteCount(messageData) < 256000)
+                if (Encoding.UTF8.GetByteCount(messageData) < BATCH_MEMORY_SIZE)
                 {
                     var content = new StringContent(messageData);
                     using (var client = MakeEventHubClient(uri, endpoint, configuration.Timeout, configuration.UserProxy))
@@ -821,8 +819,8 @@ namespace Torritix.Pla.P1.MessageClient
                     Profile profile = FileHelper.GetDeviceProfileFromFile(rootFolderPath);
                     if (profile != null)
                     {
-                        DateTime lastPofileSavedDate = DateTime.Parse(profile.lastSavedDateTime);
-                        if ((DateTime.UtcNow - lastPofileSavedDate).TotalSeconds > PlatinumBatchOptions._instance.ProfileExpirationInSeconds)
+                        DateTime lastProfileSavedDate = DateTime.Parse(profile.lastSavedDateTime);
+                        if ((DateTime.UtcNow - lastProfileSavedDate).TotalSeconds > PlatinumBatchOptions._instance.ProfileExpirationInSeconds)
                         {
                             BuildAndSaveProfile(rootFolderPath);
                         }
@@ -964,7 +962,7 @@ namespace Torritix.Pla.P1.MessageClient
                     SDKLogger.Error($"Error on sending event via HTTP. Retry count {retryCount}", ex);
                     InternetProxyExceptionHandler.CheckForAndThrowProxySettingsException(configuration.UserProxy, ex);
                     success = false;
-                    Task.Delay(EVENTHUB_WEBCLIENT_RETRY_INERVAL * 1000).Wait();
+                    Task.Delay(EVENTHUB_WEBCLIENT_RETRY_INTERVAL * 1000).Wait();
                 }
             }
 

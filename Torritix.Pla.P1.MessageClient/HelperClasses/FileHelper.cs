@@ -110,7 +110,7 @@ namespace Torritix.Pla.P1.MessageClient
 
         internal static EndPointInfo GetEndPointInfoFromFile(string path)
         {
-            EndPointInfo EndPointInfo = null;
+            EndPointInfo endPointInfo = null;
             SecureString data = new SecureString();
             lock (_endPointInfoLock)
             {
@@ -121,7 +121,7 @@ namespace Torritix.Pla.P1.MessageClient
                     XmlSerializer serializer = new XmlSerializer(typeof(EndPointInfo));
                     using (StringReader reader = new StringReader(new NetworkCredential("", data).Password))
                     {
-                        EndPointInfo = (EndPointInfo)serializer.Deserialize(reader);
+                        endPointInfo = (EndPointInfo)serializer.Deserialize(reader);
                         reader.Close();
                     }
                 }
@@ -134,7 +134,7 @@ namespace Torritix.Pla.P1.MessageClient
                     data.Dispose();
                 }
             }
-            return EndPointInfo;
+            return endPointInfo;
         }
 
         internal static void SaveEndPointDataFile(string filePath, EndPointInfo data)
@@ -159,8 +159,8 @@ namespace Torritix.Pla.P1.MessageClient
         internal static void SaveDataFile(string filePath, string data)
         {
             SecureFileHelper.CreateSecureDirectory(Path.GetDirectoryName(filePath));
-            byte[] eEncryptData = QueueMessageClient.GetInstance().SDKPlatformClient.ProtectData(data, DataProtectionScope.LocalMachine);
-            File.WriteAllBytes(filePath, eEncryptData);
+            byte[] encryptedData = QueueMessageClient.GetInstance().SDKPlatformClient.ProtectData(data, DataProtectionScope.LocalMachine);
+            File.WriteAllBytes(filePath, encryptedData);
         }
 
         internal static void VerifyAndSaveFile(string rootFolderPath, int allowedMaxMsgCount, string filePath, string data)
@@ -172,8 +172,8 @@ namespace Torritix.Pla.P1.MessageClient
                 {
                     rootDir.Create();
                 }
-                int direcotryCount = rootDir.GetFiles("*", SearchOption.TopDirectoryOnly).Length;
-                if ((rootDir.GetFiles("*", SearchOption.AllDirectories).Length - direcotryCount) >= allowedMaxMsgCount)
+                int rootFileCount = rootDir.GetFiles("*", SearchOption.TopDirectoryOnly).Length;
+                if ((rootDir.GetFiles("*", SearchOption.AllDirectories).Length - rootFileCount) >= allowedMaxMsgCount)
                 {
                     DeleteOldestFile(rootFolderPath);
                 }
@@ -188,23 +188,23 @@ namespace Torritix.Pla.P1.MessageClient
             bool shouldTerminate = false;
 
             // Get files from date time sorted folders
-            List<DateTime> generalFilenames = new List<DateTime>();
-            DirectoryInfo folderPaths = new DirectoryInfo(folderPath);
+            List<DateTime> folderDates = new List<DateTime>();
+            DirectoryInfo rootFolder = new DirectoryInfo(folderPath);
             //Read all folders
-            foreach (DirectoryInfo folder in folderPaths.GetDirectories())
+            foreach (DirectoryInfo folder in rootFolder.GetDirectories())
             {
                 if (DateTime.TryParseExact(folder.Name, Date_Folder_Format, null, DateTimeStyles.None, out DateTime dateCreated))
                 {
-                    generalFilenames.Add(dateCreated);
+                    folderDates.Add(dateCreated);
                 }
             }
             // sort folders
-            generalFilenames.Sort(delegate (DateTime a, DateTime b)
+            folderDates.Sort(delegate (DateTime a, DateTime b)
             {
                 return a.CompareTo(b);
             });
             //Read data from sorted folders
-            foreach (var currentFolder in generalFilenames)
+            foreach (var currentFolder in folderDates)
             {
                 if (shouldTerminate)
                 {
@@ -343,28 +343,28 @@ namespace Torritix.Pla.P1.MessageClient
 
         internal static void DeleteOldestFile(string rootFolderPath)
         {
-            List<DateTime> generalFilenames = new List<DateTime>();
+            List<DateTime> folderDates = new List<DateTime>();
             DirectoryInfo rootFolder = new DirectoryInfo(rootFolderPath);
             // get all folders
             foreach (DirectoryInfo folder in rootFolder.GetDirectories())
             {
                 if (DateTime.TryParseExact(folder.Name, Date_Folder_Format, null, DateTimeStyles.None, out DateTime dValue))
                 {
-                    generalFilenames.Add(dValue);
+                    folderDates.Add(dValue);
                 }
             }
             // sort folder
-            generalFilenames.Sort(delegate (DateTime a, DateTime b)
+            folderDates.Sort(delegate (DateTime a, DateTime b)
             {
                 return a.CompareTo(b);
             });
             // delete oldest file
-            if (generalFilenames.Any())
+            if (folderDates.Any())
             {
-                foreach (var currentFolder in generalFilenames)
+                foreach (var currentFolder in folderDates)
                 {
-                    DirectoryInfo currrentFolder = new DirectoryInfo(rootFolderPath + Path.DirectorySeparatorChar + currentFolder.ToString(Date_Folder_Format));
-                    var files = currrentFolder.GetFiles().ToList();
+                    DirectoryInfo currentFolderInfo = new DirectoryInfo(rootFolderPath + Path.DirectorySeparatorChar + currentFolder.ToString(Date_Folder_Format));
+                    var files = currentFolderInfo.GetFiles().ToList();
                     files = files.OrderBy(file => file.CreationTime).ToList();
                     if (files.Any())
                     {
@@ -372,7 +372,7 @@ namespace Torritix.Pla.P1.MessageClient
                         File.Delete(files.First().FullName);
                         if (fileCount == 1)
                         {
-                            currrentFolder.Delete();
+                            currentFolderInfo.Delete();
                             break;
                         }
                         break;
@@ -386,25 +386,25 @@ namespace Torritix.Pla.P1.MessageClient
         internal static bool IsMessagesAvailableToSend(string folderPath, int sendThresholdInSeconds)
         {
             bool result = false;
-            List<DateTime> generalFilenames = new List<DateTime>();
-            DirectoryInfo folderPaths = new DirectoryInfo(folderPath);
+            List<DateTime> folderDates = new List<DateTime>();
+            DirectoryInfo rootFolder = new DirectoryInfo(folderPath);
             //Read all folders
-            foreach (DirectoryInfo folder in folderPaths.GetDirectories())
+            foreach (DirectoryInfo folder in rootFolder.GetDirectories())
             {
                 if (DateTime.TryParseExact(folder.Name, Date_Folder_Format, null, DateTimeStyles.None, out DateTime dateCreated))
                     {
                     if (((DateTime.UtcNow) - dateCreated).TotalSeconds >= sendThresholdInSeconds)
                     {
-                        generalFilenames.Add(dateCreated);
+                        folderDates.Add(dateCreated);
                     }
                 }
             }
             // sort folders
-            generalFilenames.Sort(delegate (DateTime a, DateTime b)
+            folderDates.Sort(delegate (DateTime a, DateTime b)
             {
                 return a.CompareTo(b);
             });
-            foreach (var currentFolder in generalFilenames)
+            foreach (var currentFolder in folderDates)
             {
 
                 try

@@ -91,8 +91,8 @@ namespace Torritix.Pla.SDKPlatformWrapper.Product
             }
 
             SelectQuery queryForManufacturer = new SelectQuery("SELECT * FROM Win32_ComputerSystem");
-            SelectQuery queryForSerialNumber1 = new SelectQuery("SELECT SerialNumber FROM Win32_BIOS");
-            SelectQuery queryForSerialNumber2 = new SelectQuery("SELECT IdentifyingNumber FROM Win32_ComputerSystemProduct");
+            SelectQuery queryForSerialNumber = new SelectQuery("SELECT SerialNumber FROM Win32_BIOS");
+            SelectQuery queryForServiceTag = new SelectQuery("SELECT IdentifyingNumber FROM Win32_ComputerSystemProduct");
             SelectQuery queryForOsProfile = new SelectQuery("SELECT * FROM Win32_OperatingSystem");
 
             #region Manufacturer and Model
@@ -141,7 +141,7 @@ namespace Torritix.Pla.SDKPlatformWrapper.Product
             {
                 try
                 {
-                    using (var searcher = new ManagementObjectSearcher(queryForSerialNumber1))
+                    using (var searcher = new ManagementObjectSearcher(queryForSerialNumber))
                     {
                         foreach (ManagementObject managementObj in searcher.Get())
                         {
@@ -180,7 +180,7 @@ namespace Torritix.Pla.SDKPlatformWrapper.Product
             {
                 try
                 {
-                    using (var searcher = new ManagementObjectSearcher(queryForSerialNumber2))
+                    using (var searcher = new ManagementObjectSearcher(queryForServiceTag))
                     {
                         foreach (ManagementObject managementObj in searcher.Get())
                         {
@@ -383,7 +383,7 @@ namespace Torritix.Pla.SDKPlatformWrapper.Product
 
             //Open the prospective subkey
             IntPtr hkeySubKey = IntPtr.Zero;
-            var dwView = (KeyAccess)(((uint)(isWritable ? KeyAccess.KeyWrite : KeyAccess.KeyRead)) | (uint)(view == RegistryView.Registry32 ? KeyAccess.KeyWow6432Key : KeyAccess.KeyWow6464Key));
+            var dwView = (isWritable ? KeyAccess.KeyWrite : KeyAccess.KeyRead) | (view == RegistryView.Registry32 ? KeyAccess.KeyWow6432Key : KeyAccess.KeyWow6464Key);
             int result = RegOpenKeyEx(uiRoot, subkey, 0u, dwView, ref hkeySubKey);
 
             if (result != 0)
