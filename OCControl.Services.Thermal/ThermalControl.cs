@@ -48,11 +48,11 @@ namespace OCControl.Services
                     .All(f => Cyberel.Thermal.SetAddonSpeedPercent(f.Id, f.FixedOffset) == Cyberel.Thermal.ApiStatus.Success);
         }
 
-        private static bool Apply(ProfileId profileId, Func<Guid, ProfileId> systemProfileId)
+        private static bool Apply(ProfileId profileId, Func<Guid, ProfileId> getSystemProfileId)
         {
             var profile = Initialize() ? Thermal.ProfileManager.GetProfileById(profileId?.Id ?? Guid.Empty) : null;
 
-            return Apply(profile) && Thermal.ProfileManager.ApplyProfile(new ProfileId { Id = profile.Id }, systemProfileId(profile.Id));
+            return Apply(profile) && Thermal.ProfileManager.ApplyProfile(new ProfileId { Id = profile.Id }, getSystemProfileId(profile.Id));
         }
 
         public (bool, SystemInfo) GetSystemInfo()

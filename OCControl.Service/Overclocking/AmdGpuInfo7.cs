@@ -184,13 +184,8 @@ namespace OCControl.Services.Overclocking
 
 		public override void GetFanSpeedInfo(out int rpmMin, out int rpmMax, out int percentMin, out int percentMax)
 		{
-			var (Min, Max) = _fanSpeed.Rpm;
-			var (Min2, Max2) = _fanSpeed.Percent;
-
-			rpmMin = Min;
-			rpmMax = Max;
-			percentMin = Min2;
-			percentMax = Max2;
+			(rpmMin, rpmMax) = _fanSpeed.Rpm;
+			(percentMin, percentMax) = _fanSpeed.Percent;
 		}
 	}
 }

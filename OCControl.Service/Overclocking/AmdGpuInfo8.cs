@@ -70,9 +70,9 @@ namespace OCControl.Services.Overclocking
 				}
 				_pmLogTickCount = tickCount;
 			}
-			var t = _pmLogData.sensors;
-			return (t == null ?
-				0 : t.FirstOrDefault(s => s.type == sensor && s.supported).value);
+			var sensors = _pmLogData.sensors;
+			return (sensors == null ?
+				0 : sensors.FirstOrDefault(s => s.type == sensor && s.supported).value);
 		}
 
 		public override decimal MaxFrequency
@@ -155,13 +155,8 @@ namespace OCControl.Services.Overclocking
 
 		public override void GetFanSpeedInfo(out int rpmMin, out int rpmMax, out int percentMin, out int percentMax)
 		{
-			var (Min, Max) = _fanSpeed.Rpm;
-			var (Min2, Max2) = _fanSpeed.Percent;
-
-			rpmMin = Min;
-			rpmMax = Max;
-			percentMin = Min2;
-			percentMax = Max2;
+			(rpmMin, rpmMax) = _fanSpeed.Rpm;
+			(percentMin, percentMax) = _fanSpeed.Percent;
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace OCControl.Services.Overclocking
 
         private readonly (int Default, int Minimum, int Maximum) _thermalLimit;
 
-        private readonly ((int Minimum, int Maximum) Fan, (int Minimum, int Maximum) Rpm) _fanSpeed;
+        private readonly ((int Minimum, int Maximum) Rpm, (int Minimum, int Maximum) Percent) _fanSpeed;
 
         public IntelGpuInfo(LevelZeroAPI.Library lib, LevelZeroAPI.ZesDeviceHandle deviceHandle)
         {
@@ -70,11 +70,11 @@ namespace OCControl.Services.Overclocking
 
                 if (lib.ZesFanGetProperties(_fanHandle, out var prop) == LevelZeroAPI.ZeResult.Success)
                 {
-                    _fanSpeed.Fan.Minimum = 0;
-                    _fanSpeed.Fan.Maximum = Math.Max(prop.maxRPM, 0);
-
                     _fanSpeed.Rpm.Minimum = 0;
-                    _fanSpeed.Rpm.Maximum = 100;
+                    _fanSpeed.Rpm.Maximum = Math.Max(prop.maxRPM, 0);
+
+                    _fanSpeed.Percent.Minimum = 0;
+                    _fanSpeed.Percent.Maximum = 100;
                 }
             }
 
@@ -248,8 +248,8 @@ namespace OCControl.Services.Overclocking
 
         public override void GetFanSpeedInfo(out int rpmMin, out int rpmMax, out int percentMin, out int percentMax)
         {
-            (rpmMin, rpmMax) = _fanSpeed.Fan;
-            (percentMin, percentMax) = _fanSpeed.Rpm;
+            (rpmMin, rpmMax) = _fanSpeed.Rpm;
+            (percentMin, percentMax) = _fanSpeed.Percent;
         }
     }
 }

@@ -74,9 +74,9 @@ namespace OCControl.Services.Overclocking
             if (lib.GPU_ClientThermalPoliciesGetInfo(physicalGpuIndex, out var thermalInfo) == NvAPIStatus.OK && lib.GPU_ClientThermalPoliciesGetStatus(physicalGpuIndex, out var thermalStatus) == NvAPIStatus.OK)
             {
                 var gpu = thermalInfo.policies.FirstOrDefault(p => p.policyId == thermalStatus.policies[0].policyId && p.channelId == NvGpuClientThermalReadingId.GpuAvg);
-                _thermalLimit.def = (int)gpu.thermalLimitDefault >> 8;
-                _thermalLimit.min = (int)gpu.thermalLimitMin >> 8;
-                _thermalLimit.max = (int)gpu.thermalLimitMax >> 8;
+                _thermalLimit.def = gpu.thermalLimitDefault >> 8;
+                _thermalLimit.min = gpu.thermalLimitMin >> 8;
+                _thermalLimit.max = gpu.thermalLimitMax >> 8;
                 IsOverclockable |= thermalInfo.supported;
             }
             

@@ -189,8 +189,8 @@ namespace OCControl.Services.Overclocking
             }
             private uint GetNumCcx()
             {
-                _cores[0].GetFamily(out uint w);
-                return _cores[0].GetCCXCount(w);
+                _cores[0].GetFamily(out uint family);
+                return _cores[0].GetCCXCount(family);
             }
 
             #region ICpuTuner Members
@@ -216,17 +216,17 @@ namespace OCControl.Services.Overclocking
                     }
 
                     stream.Position = 0;
-                    var json1 = (RyzenConfigFile)new DataContractJsonSerializer(typeof(RyzenConfigFile)).ReadObject(stream);
-                    if (json1.JsonProfiles != null)
+                    var ryzenConfig = (RyzenConfigFile)new DataContractJsonSerializer(typeof(RyzenConfigFile)).ReadObject(stream);
+                    if (ryzenConfig.JsonProfiles != null)
                     {
-                        JsonProfiles = json1.JsonProfiles;
+                        JsonProfiles = ryzenConfig.JsonProfiles;
                     }
 
                     stream.Position = 0;
-                    var json2 = (CustomConfigFile)new DataContractJsonSerializer(typeof(CustomConfigFile)).ReadObject(stream);
-                    if (json2.CustomProfile != null)
+                    var customConfig = (CustomConfigFile)new DataContractJsonSerializer(typeof(CustomConfigFile)).ReadObject(stream);
+                    if (customConfig.CustomProfile != null)
                     {
-                        CustomProfile = json2.CustomProfile;
+                        CustomProfile = customConfig.CustomProfile;
                     }
                     else
                     {
@@ -250,7 +250,7 @@ namespace OCControl.Services.Overclocking
                 if (Info.IsOverclockable)
                 {
                     Profile cpuProfile = profile?.Cpu?.IsEnabled ?? true ? profile : defaultProfile;
-                    Guid? baseProfileId = cpuProfile?.IsReadOnly ?? true ? ((ProfileId)cpuProfile)?.Id : Guid.Empty;
+                    Guid? baseProfileId = cpuProfile?.IsReadOnly ?? true ? cpuProfile?.Id : Guid.Empty;
 
                     if (cpuProfile?.Cpu == null || memoryProfile?.Memory == null)
                     {
@@ -311,7 +311,7 @@ namespace OCControl.Services.Overclocking
                         return false;
                 }
             }
-            private void GetCurrentVolgate(out double volt)
+            private void GetCurrentVoltage(out double volt)
             {
                 if (_cores[0].GetCurrentVoltage(0, out volt) == ReturnCode.NotSupported)
                 {
@@ -325,7 +325,7 @@ namespace OCControl.Services.Overclocking
                 ushort boostOffset = getBoostOffset.Invoke();
                 var fullMode = ConvertApplyMode(cpuProfile.Cpu, boostOffset);
                 var pmInfo = _pmTable.Data;
-                GetCurrentVolgate(out double currentVolt);
+                GetCurrentVoltage(out double currentVolt);
                 Logger.WriteEntry($"Current Status : mode = {pmInfo.eMode}, ppt = {pmInfo.pptLimit}, edc = {pmInfo.edcLimit}, tdc = {pmInfo.tdcLimit}, boost offset = {_boostOffset}, volt = {currentVolt}, freq = {Info.MaxFrequency}");
                 if (boostOffset == 0)
                 {
@@ -375,7 +375,7 @@ namespace OCControl.Services.Overclocking
                 }
 
                 pmInfo = _pmTable.Latest;
-                GetCurrentVolgate(out currentVolt);
+                GetCurrentVoltage(out currentVolt);
                 Logger.WriteEntry($"Applied Status : mode = {pmInfo.eMode}, ppt = {pmInfo.pptLimit}, edc = {pmInfo.edcLimit}, tdc = {pmInfo.tdcLimit}, boost offset = {_boostOffset}, volt = {currentVolt}, freq = {Info.MaxFrequency}, reboot = {cpuRebootRequired}");
                 if (fullMode == OverclockingMode.PerCoreFixedVoltage && ret)
                 {
@@ -398,14 +398,14 @@ namespace OCControl.Services.Overclocking
             private bool SetPboScalar(uint scalar, out bool reboot)
             {
 
-                if (!RyzenOcControl.GetPboScalar(out uint o))
+                if (!RyzenOcControl.GetPboScalar(out uint currentScalar))
                 {
                     Logger.WriteEntry($"WMI GetPBOScalar failed ...");
                     reboot = false;
                     return false;
                 }
-                Logger.WriteEntry($"WMI GetPBOScalar => {o}");
-                if ((o / 100) != scalar)
+                Logger.WriteEntry($"WMI GetPBOScalar => {currentScalar}");
+                if ((currentScalar / 100) != scalar)
                 {
                     bool ret = RyzenOcControl.SetPboScalar(scalar, out reboot);
                     Logger.WriteEntry($"WMI SetPBOScalar({scalar}) => {ret}");
@@ -420,7 +420,7 @@ namespace OCControl.Services.Overclocking
                 Logger.WriteEntry($"Ryzen ApplySetting mode: {mode}, ppt: {setting.Ppt}, tdc:{setting.Tdc}, edc: {setting.Edc}, volt: {cpu.Voltage}, freq: {cpu.Frequency}, freq offset: {offset}, scalar: {setting.PboScalar}, volt offset: {setting.CurveOffset}");
                 reboot = false;
                 var pmData = _pmTable.Data;
-                bool ret;
+                bool pboScalarReboot;
                 switch (mode)
                 {
                     case OverclockingMode.AllCoreFixedFrequency:
@@ -435,25 +435,25 @@ namespace OCControl.Services.Overclocking
                                _cores[0].SetOCVoltage(vid, 0) == ReturnCode.OK &&
                                ApplyPerCoreFreq(cpu.Frequency) && SetPboScalar(0, out reboot);
                     case OverclockingMode.AllCoreCurveOptimizer:
-                        SetPboScalar(setting.PboScalar, out ret);
+                        SetPboScalar(setting.PboScalar, out pboScalarReboot);
                         if (offset > 0 && !ApplyCurveOptimizer(setting.CurveOffset))
                         {
                             return false;
                         }
                         if (setting.Ppt > _fusedPptLimit || setting.Tdc > _fusedTdcLimit || setting.Edc > _fusedEdcLimit)
                         {
-                            bool ret1 = RyzenOcControl.SetPcdParam(true, out reboot);
-                            Logger.WriteEntry($"WMI AmdRyzenPlatformOCControl(true) -> {ret1}, reboot = {reboot}");
-                            reboot |= ret;
-                            return ret1;
+                            bool pcdResult = RyzenOcControl.SetPcdParam(true, out reboot);
+                            Logger.WriteEntry($"WMI AmdRyzenPlatformOCControl(true) -> {pcdResult}, reboot = {reboot}");
+                            reboot |= pboScalarReboot;
+                            return pcdResult;
                         }
-                        bool ret2 = _cores[0].SetPPTLimit(setting.Ppt) == ReturnCode.OK &&
+                        bool limitsResult = _cores[0].SetPPTLimit(setting.Ppt) == ReturnCode.OK &&
                                 _cores[0].SetTDCLimit(setting.Tdc) == ReturnCode.OK &&
                                 _cores[0].SetEDCLimit(setting.Edc) == ReturnCode.OK;
-                        bool ocOffSetting = !IsOcOffSetting(setting);
-                        Logger.WriteEntry($"WMI AmdRyzenPlatformOCControl({ocOffSetting}) -> {RyzenOcControl.SetPcdParam(ocOffSetting, out bool _)}");
-                        reboot |= ret;
-                        return ret2;
+                        bool isMax = !IsOcOffSetting(setting);
+                        Logger.WriteEntry($"WMI AmdRyzenPlatformOCControl({isMax}) -> {RyzenOcControl.SetPcdParam(isMax, out bool _)}");
+                        reboot |= pboScalarReboot;
+                        return limitsResult;
                     default:
                         return false;
                 }
@@ -467,7 +467,7 @@ namespace OCControl.Services.Overclocking
             private bool IsOcOffSetting(JsonProfile.RyzenSetting setting)
             {
                 Profile defaultProfile = _profiles.Find(p => p.IsDefault);
-                var ret = JsonProfiles.Cast<JsonProfile>().Where(ryzen => ryzen.Id.Equals(defaultProfile.Id))
+                var ret = JsonProfiles.Where(ryzen => ryzen.Id.Equals(defaultProfile.Id))
                 .Select(ryzen => ryzen.Setting);
                 return setting.Ppt == ret.FirstOrDefault().Ppt && setting.Tdc == ret.FirstOrDefault().Tdc &&
                     setting.Edc == ret.FirstOrDefault().Edc;

@@ -95,12 +95,12 @@ namespace OCControl.Services.Overclocking
                 TestParams = (300, 1);
 
                 return ApplySetting(mode, cpu, JsonProfiles.Last().Setting,
-                    (ushort)CpuOcSettings.AutoOverclockingLevels[(int)cpu.AutoOverclockingLevel].Offset, out var burnTest);
+                    (ushort)CpuOcSettings.AutoOverclockingLevels[(int)cpu.AutoOverclockingLevel].Offset, out _);
             }
 
             public void StopTest()
             {
-                ActivateProfile(ProfileManager._profiles.Find(p => p.Id == ActiveProfile.Id), out var __);
+                ActivateProfile(ProfileManager._profiles.Find(p => p.Id == ActiveProfile.Id), out _);
             }
 
             public void ReportProgress(ref int percentage, out bool result)

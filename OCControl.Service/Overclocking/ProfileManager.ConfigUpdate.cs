@@ -102,7 +102,7 @@ namespace OCControl.Services.Overclocking
 
     internal static partial class ProfileManager
     {
-        internal static int dx(int currentValue, int defaultValue, OcSettings.Gpu.RiskRange[] ranges)
+        internal static int InRangeOrDefault(int currentValue, int defaultValue, OcSettings.Gpu.RiskRange[] ranges)
             => currentValue >= ranges?.FirstOrDefault()?.Begin && currentValue <= ranges?.LastOrDefault()?.End ? currentValue : defaultValue;
     }
 }

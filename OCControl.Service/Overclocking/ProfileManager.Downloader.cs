@@ -24,7 +24,7 @@ namespace OCControl.Services.Overclocking
                 {
                     var tempPath = Path.ChangeExtension(CompressedProfilePath, "tmp");
                     client.DownloadProgressChanged += (sender, e) => ProgressPercentage = Math.Max(e.ProgressPercentage, 1);
-                    client.DownloadFileCompleted += (sebder, e) =>
+                    client.DownloadFileCompleted += (sender, e) =>
                     {
                         Result = (!e.Cancelled && e.Error == null);
                         if (Result == true)

@@ -413,9 +413,9 @@ namespace OCControl.Services.Overclocking
                 rebootRequired = false;
                 bool needReboot = false;
 
-                Profile activeProfileSetting = ProfileManager._profiles.Find(p => p.IsDefault);
-                Profile profileCpu = (profile?.Cpu?.IsEnabled ?? true) ? profile : activeProfileSetting;
-                Profile profileMem = (profile?.Memory?.IsEnabled ?? true) ? profile : activeProfileSetting;
+                Profile defaultProfile = ProfileManager._profiles.Find(p => p.IsDefault);
+                Profile profileCpu = (profile?.Cpu?.IsEnabled ?? true) ? profile : defaultProfile;
+                Profile profileMem = (profile?.Memory?.IsEnabled ?? true) ? profile : defaultProfile;
 
                 string baseProfileId = (profileCpu?.IsReadOnly ?? true) ? profileCpu?.Id.ToString() : "custom";
                 if (profileCpu?.Cpu == null || profileMem?.Memory == null || string.IsNullOrEmpty(baseProfileId))

@@ -23,8 +23,8 @@ namespace OCControl.Services.Overclocking {
 
                 _info.GetGpuClockInfo(out _gpuClockOffset.Min, out _gpuClockOffset.Max);
                 _info.GetMemClockInfo(out _memClockOffset.Min, out _memClockOffset.Max);
-                _info.GetPowerLimitInfo(out gpuIndex, out _powerLimit.Min, out _powerLimit.Max);
-                _info.GetThermalLimitInfo(out gpuIndex, out _thermalLimit.Min, out _thermalLimit.Max);
+                _info.GetPowerLimitInfo(out _, out _powerLimit.Min, out _powerLimit.Max);
+                _info.GetThermalLimitInfo(out _, out _thermalLimit.Min, out _thermalLimit.Max);
 
                 if (NvAPIStatus.OK == lib.GPU_ClientThermalPoliciesGetStatus(physicalGpuIndex, out var status)) {
                     _thermalPolicy.Id = status.policies[0].policyId;

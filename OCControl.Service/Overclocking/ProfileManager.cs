@@ -218,7 +218,7 @@ namespace OCControl.Services.Overclocking
                             }
                             else
                             {
-                                customProfile.Cpu = Cyberel.Json.Parse<Profile.CpuData>(Cyberel.Json.Stringify((object)PredefinedProfiles[1].Cpu));
+                                customProfile.Cpu = Cyberel.Json.Parse<Profile.CpuData>(Cyberel.Json.Stringify(PredefinedProfiles[1].Cpu));
                             }
                         }
                         else
@@ -247,14 +247,14 @@ namespace OCControl.Services.Overclocking
                             {
                                 if (customProfile.Gpus[i] != null && file.DisplayAdapters != null && file.DisplayAdapters.Length == _gpuTuners.Count && file.DisplayAdapters[i].DeviceId.Equals(_gpuTuners[i].Info.DeviceId, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    customProfile.Gpus[i].GpuClockOffset = dx(customProfile.Gpus[i].GpuClockOffset, GpuOcSettings[i].GpuClockOffsetDefault, GpuOcSettings[i].GpuClockOffsetRange);
-                                    customProfile.Gpus[i].MemClockOffset = dx(customProfile.Gpus[i].MemClockOffset, GpuOcSettings[i].MemClockOffsetDefault, GpuOcSettings[i].MemClockOffsetRange);
-                                    customProfile.Gpus[i].PowerLimit = dx(customProfile.Gpus[i].PowerLimit, GpuOcSettings[i].PowerLimitDefault, GpuOcSettings[i].PowerLimitRange);
-                                    customProfile.Gpus[i].ThermalLimit = dx(customProfile.Gpus[i].ThermalLimit, GpuOcSettings[i].ThermalLimitDefault, GpuOcSettings[i].ThermalLimitRange);
+                                    customProfile.Gpus[i].GpuClockOffset = InRangeOrDefault(customProfile.Gpus[i].GpuClockOffset, GpuOcSettings[i].GpuClockOffsetDefault, GpuOcSettings[i].GpuClockOffsetRange);
+                                    customProfile.Gpus[i].MemClockOffset = InRangeOrDefault(customProfile.Gpus[i].MemClockOffset, GpuOcSettings[i].MemClockOffsetDefault, GpuOcSettings[i].MemClockOffsetRange);
+                                    customProfile.Gpus[i].PowerLimit = InRangeOrDefault(customProfile.Gpus[i].PowerLimit, GpuOcSettings[i].PowerLimitDefault, GpuOcSettings[i].PowerLimitRange);
+                                    customProfile.Gpus[i].ThermalLimit = InRangeOrDefault(customProfile.Gpus[i].ThermalLimit, GpuOcSettings[i].ThermalLimitDefault, GpuOcSettings[i].ThermalLimitRange);
                                 }
                                 else
                                 {
-                                    customProfile.Gpus[i] = Cyberel.Json.Parse<Profile.GpuData>(Cyberel.Json.Stringify((object)PredefinedProfiles[1].Gpus[i]));
+                                    customProfile.Gpus[i] = Cyberel.Json.Parse<Profile.GpuData>(Cyberel.Json.Stringify(PredefinedProfiles[1].Gpus[i]));
                                 }
                             }
                             else
