@@ -29,7 +29,7 @@ namespace Torritix.Pla.P1.Common
 
         internal static string GetSubFolderName(string apiKey) => apiKey;
 
-        internal static string GetApplicationFileExtention() => ".daid";
+        internal static string GetApplicationFileExtension() => ".daid";
 
         internal static string GetSchemaVersion() => "1.0";
 

@@ -206,7 +206,7 @@ namespace Torritix.Pla.P1.MessageClient
         {
             Guid deviceApplicationId = Guid.Empty;
             string rootPath = SettingHelper.GetFolderPath(folderPath);
-            return FileHelper.GetDeviceApplicationIdFromFile($"{rootPath}{Path.DirectorySeparatorChar}{SettingHelper.GetSubFolderName(apiKey)}{Path.DirectorySeparatorChar}{apiKey}{SettingHelper.GetApplicationFileExtention()}");
+            return FileHelper.GetDeviceApplicationIdFromFile($"{rootPath}{Path.DirectorySeparatorChar}{SettingHelper.GetSubFolderName(apiKey)}{Path.DirectorySeparatorChar}{apiKey}{SettingHelper.GetApplicationFileExtension()}");
         }
 
         internal static List<EndPointInfo> GetEndPointInfo(MessageClientConfiguration configuration, string deviceId, string geoId)
